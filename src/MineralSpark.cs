@@ -1,0 +1,25 @@
+using System.Collections;
+using UnityEngine;
+
+public class MineralSpark : MonoBehaviour
+{
+    [SerializeField] private Mineral mineral;
+    [SerializeField] private GameObject[] goldSpark;
+
+    private IEnumerator Start()
+    {
+        if (Controller.instance.GetMineral == mineral)
+        {
+            int index = Random.Range(0, goldSpark.Length);
+            goldSpark[index].SetActive(true);
+
+            Animation[] animation = goldSpark[index].GetComponentsInChildren<Animation>(true);
+            for (int i = 0; i < animation.Length; i++)
+            {
+                float delayTime = Random.Range(0f, 1f);
+                yield return new WaitForSeconds(delayTime);
+                animation[i].gameObject.SetActive(true);
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using System;
+
+public class _CollectGift : MonoBehaviour
+{
+    [SerializeField] int itemCount;
+    [SerializeField] float minRange, maxRange, delayTime;
+    [SerializeField] GameObject item;
+    [SerializeField] Transform sourcePoint, targetPoint, poolsParent;
+    List<GameObject> pools;
+    WaitForSeconds waitForSeconds;
+
+    void Start()
+    {
+        pools = new List<GameObject>();
+        GameObject temp = null;
+        for (int i = 0; i < itemCount; i++)
+        {
+            temp = Instantiate(item);
+            temp.transform.parent = poolsParent;
+            temp.SetActive(false);
+            pools.Add(temp);
+        }
+        waitForSeconds = new WaitForSeconds(delayTime);
+    }
+
+    public void Collect(double cash, Transform source = null)
+    {
+        double cashPerItem = Math.Round(cash / itemCount);
+        StartCoroutine(SpawnCash(cashPerItem, source != null ? source : sourcePoint));
+    }
+    IEnumerator SpawnCash(double cashPerItem, Transform source)
+    {
+        int i = itemCount;
+        while (i > 0)
+        {
+            yield return waitForSeconds;
+            i--;
+            float distance = UnityEngine.Random.Range(minRange, maxRange);
+            Vector3 position = UnityEngine.Random.insideUnitSphere * distance;
+            position.z = 0;
+            position += source.position;
+            pools[i].SetActive(true);
+            pools[i].transform.position = source.position;
+            pools[i].GetComponent<_GiftItem>().Initialize(cashPerItem, position, targetPoint);
+        }
+    }
+}
