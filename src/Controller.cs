@@ -1290,4 +1290,9 @@ public class Controller : MonoBehaviour
         graphic.ShowPopup(false, Graphic.Dialog.Rating);
         graphic.ShowPopup(false, Graphic.Dialog.MoreGame);
     }
+
+    public enum Reward
+    {
+        BoostIncomeEvent = 16
+    }
 }

@@ -24,6 +24,7 @@ public class DailyMission : MonoBehaviour
     [SerializeField] private GameObject missiontComplete;
     [SerializeField] private GameObject dailyMissionButton;
     [SerializeField] private MissionElement[] missionElement;
+    [SerializeField] private string timeUrl = "http://time-server.example/index.php?index=get_time";
 
     #endregion
 
@@ -40,7 +41,7 @@ public class DailyMission : MonoBehaviour
 
     IEnumerator Initializing()
     {
-        WWW www = new WWW("http://time-server.example/index.php?index=get_time");
+        WWW www = new WWW(timeUrl);
         yield return www;
 
         if (www.error == null)

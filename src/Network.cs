@@ -2,12 +2,14 @@ using System.Collections;
 using UnityEngine;
 
 public class Network : MonoBehaviour {
+    [SerializeField] private string checkUrl = "https://www.google.com";
+
     public void CheckInternetConnection(System.Action hasConnected) {
         StartCoroutine(InternetChecking(hasConnected));
     }
 
     private IEnumerator InternetChecking(System.Action hasConnected) {
-        WWW www = new WWW("https://www.google.com");
+        WWW www = new WWW(checkUrl);
 
         yield return www;
 

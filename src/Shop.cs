@@ -19,6 +19,7 @@ public class Shop : MonoBehaviour
     [SerializeField] private Product[] purchasedProduct;
     [SerializeField] private GameObject[] superCashBooth;
     [SerializeField] private GameObject[] purchasedBooth;
+    [SerializeField] private string timeUrl = "http://timeserver.example/index.php?index=get_time";
 
     private string lastGetAds = "LastGetAds";
     private string lastWatchAds = "LastWatchAds";
@@ -94,7 +95,7 @@ public class Shop : MonoBehaviour
 
     IEnumerator Initializing() // get Current Datetime ...
     {
-        WWW www = new WWW("http://timeserver.example/index.php?index=get_time");
+        WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null)
         {

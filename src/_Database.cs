@@ -10,6 +10,7 @@ public class _Database : MonoBehaviour
     bool actived;
     DateTime current;
     [SerializeField] string dataName, endEventTime;
+    [SerializeField] string timeUrl = "http://mega.lantenia.vn/index.php?index=get_time";
 
     private void Awake()
     {
@@ -33,7 +34,7 @@ public class _Database : MonoBehaviour
 
     IEnumerator GetCurrentTimeFromInternet()
     {
-        WWW www = new WWW("http://mega.lantenia.vn/index.php?index=get_time");
+        WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null)
         {

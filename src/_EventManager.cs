@@ -71,8 +71,8 @@ public class _EventManager : MonoBehaviour
     private void Awake()
     {
         instance = this;
-        MrDortazoUtils.THIS.handleFalse += handleFalse;
-        MrDortazoUtils.THIS.handleReward += handleReward;
+        GalriTraUtils.THIS.handleFalse += handleFalse;
+        GalriTraUtils.THIS.handleReward += handleReward;
         cache = new List<Profile>();
         profiles = new List<Profile>();
         pools = new List<GameObject>();
@@ -225,8 +225,8 @@ public class _EventManager : MonoBehaviour
 
     public void HireManagerNoJunior()
     {
-        if (MrDortazoUtils.THIS.isVideoLoaded)
-            MrDortazoUtils.THIS.CallShowVideoReward(17);
+        if (GalriTraUtils.THIS.isVideoLoaded)
+            GalriTraUtils.THIS.CallShowVideoReward(17);
         else
         {
             Notify.instance.ShowNotification("No video rewarded.");
@@ -379,8 +379,8 @@ public class _EventManager : MonoBehaviour
 
     public void WatchAdsToSellFullPrice()
     {
-        if (MrDortazoUtils.THIS.isVideoLoaded)
-            MrDortazoUtils.THIS.CallShowVideoReward(18);
+        if (GalriTraUtils.THIS.isVideoLoaded)
+            GalriTraUtils.THIS.CallShowVideoReward(18);
         else
         {
             Notify.instance.ShowNotification("No video rewarded.");
@@ -548,7 +548,7 @@ public class _EventManager : MonoBehaviour
 
     private void OnDisable()
     {
-        MrDortazoUtils.THIS.handleReward -= handleReward;
-        MrDortazoUtils.THIS.handleFalse -= handleFalse;
+        GalriTraUtils.THIS.handleReward -= handleReward;
+        GalriTraUtils.THIS.handleFalse -= handleFalse;
     }
 }

@@ -1,0 +1,7 @@
+public enum Experience
+{
+    Expert,
+    Executive,
+    Senior,
+    Junior
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class ItemBoost
+{
+    public int boostEffective;
+    public int boostRemaining;
+}

@@ -1,0 +1,6 @@
+public enum ItemTYPE
+{
+    BoostIncome,
+    InstantCash,
+    SuperCash
+}

@@ -1,0 +1,8 @@
+public enum Mineral
+{
+    Coal,
+    Copper,
+    Iron,
+    Silver,
+    Gold
+}

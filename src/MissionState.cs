@@ -1,0 +1,6 @@
+public enum MissionState
+{
+    None,
+    Received,
+    Complete
+}

@@ -1,0 +1,6 @@
+public enum MissionTYPE
+{
+    Beginner,
+    Intermediate,
+    Advanced
+}

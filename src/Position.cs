@@ -1,0 +1,6 @@
+public enum Position
+{
+    Elevator,
+    MineShaft,
+    Warehouse
+}

@@ -1,0 +1,19 @@
+public enum Skill
+{
+    MiningSpeed,
+    WalkingSpeed,
+    LoadingSpeed,
+    MovementSpeed,
+    LoadExpansion,
+    UpgradeCost,
+    WalkingSpeedAndMiningSpeed,
+    WalkingSpeedAndLoadingSpeed,
+    MovementSpeedAndLoadingSpeed,
+    InstantCashToWarehousePerSeconds,
+    InstantCashToElevatorPerSeconds,
+    InstantBigBonusCash,
+    SpawnBonusCashEveryFiveSeconds,
+    MultiplyIncomesCurrentAboveBelowShafts,
+    MultiplyTotalTransportation,
+    GiftPigAppearRate
+}
