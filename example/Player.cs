@@ -26,7 +26,7 @@ public class Player
     public void Start()
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene("Splash");
-        Wait(1f);
+        Wait(2f);
     }
 
     // Returns false once the player has quit.

@@ -7,6 +7,7 @@ public static class Program
 {
     public static void Main()
     {
+        Host.Logged += text => Console.Error.WriteLine(text);
         var timeServer = Scenes.StartTimeServer();
         Scenes.Register();
         var player = new Player(Console.Out);

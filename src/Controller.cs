@@ -22,7 +22,7 @@ public class Controller : MonoBehaviour
     [SerializeField] private Inventory inventory;
     [SerializeField] private DailyGifts dailyGifts;
     [SerializeField] private Environment environment;
-    [SerializeField] private CollectItem collectCash;
+    [SerializeField] private _CollectGift collectCash;
     [SerializeField] private DailyMission dailyMission;
     [SerializeField] private SkillBuilder skillBuilder;
     [SerializeField] private EventController events;

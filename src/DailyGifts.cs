@@ -27,6 +27,7 @@ public class DailyGifts : MonoBehaviour
     [SerializeField] private GameObject dailyButton;
     [SerializeField] private GameObject[] daysItem;
     [SerializeField] private Days[] days;
+    [SerializeField] private string timeUrl = "http://time-server.example/index.php?index=get_time";
 
     #endregion
 
@@ -46,7 +47,7 @@ public class DailyGifts : MonoBehaviour
 
     IEnumerator Initializing()
     {
-        WWW www = new WWW("http://time-server.example/index.php?index=get_time");
+        WWW www = new WWW(timeUrl);
         yield return www;
 
         if (www.error == null)

@@ -17,7 +17,7 @@ public class GUIButton : MonoBehaviour
         buttonRenderer.color = value ? normalColor : disableColor;
     }
 
-    public void OnMouseUpAsButton()
+    public void Click()
     {
         if (interactable)
             onClicked.Invoke();

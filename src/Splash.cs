@@ -1,13 +1,17 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public class Splash : MonoBehaviour
 {
+    [SerializeField] private float duration = 1f;
     [SerializeField] private string mainScene = "Main";
     [SerializeField] private string missionScene = "Mission";
 
-    private void Start()
+    private IEnumerator Start()
     {
+        yield return new WaitForSeconds(duration);
+
         var received = Database.instance.GetData.quest.missionState == MissionState.Received;
         SceneManager.LoadScene(received ? missionScene : mainScene);
     }

@@ -1,0 +1,25 @@
+// Stands in for Spine's runtime (Spine, Spine.Unity): a skeleton that keeps the skin set on it.
+namespace Spine
+{
+    public class Skin
+    {
+        public string Name { get; }
+        public Skin(string name) { Name = name; }
+    }
+
+    public class Skeleton
+    {
+        public Skin Skin { get; private set; }
+        public bool AtSetupPose { get; private set; } = true;
+        public void SetSkin(string skinName) { Skin = new Skin(skinName); AtSetupPose = false; }
+        public void SetToSetupPose() => AtSetupPose = true;
+    }
+}
+
+namespace Spine.Unity
+{
+    public class SkeletonAnimator : UnityEngine.Behaviour
+    {
+        public Skeleton skeleton { get; } = new Skeleton();
+    }
+}
