@@ -55,6 +55,8 @@ public static partial class Scenes
         Set(controller, "mineShaftPrefab", MineShaftPrefab(typeof(MineShaft), typeof(Miner)));
         Set(controller, "fenceGroup", Enumerable.Range(1, 5).Select(i => Fence<Fence>(new Vector3(0, -2 - 10 * i, 0))).ToArray());
         Wire(controller, "unlockButton", "UnlockMineShaftWithCash");
+        var superCashPrice = Child(Child(controller.gameObject, "Super Cash Price"), "unlockSuperCash", typeof(TMPro.TextMeshPro));
+        Set(controller, "unlockSuperCash", superCashPrice.GetComponent<TMPro.TextMeshPro>());
         Position(objects[typeof(Elevator)], "cabin", Vector3.zero);
         var warehouse = objects[typeof(Warehouse)];
         Position(warehouse, "exploitedPoint", new Vector3(1, 0.5f, 0));
@@ -316,8 +318,6 @@ public static partial class Scenes
                 }
                 else if (field.Name == "levelUpArrows")
                     field.SetValue(component, Enumerable.Range(0, 3).Select(i => Child(component.gameObject, "Arrow " + i)).ToArray());
-                else if (field.FieldType.IsArray)
-                    field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
             }
     }
 

@@ -368,6 +368,8 @@ namespace UnityEngine
                 {
                     if (ReferenceEquals(f.GetValue(target), null) && Blank(t, f.Name, owner) is Object blank) f.SetValue(target, blank);
                 }
+                else if ((t.IsArray || typeof(IList).IsAssignableFrom(t)) && f.GetValue(target) == null)
+                    f.SetValue(target, t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : New(t));
                 else if (depth < 6 && !t.IsPrimitive && !t.IsEnum && t != typeof(string) && !t.IsArray && !typeof(IList).IsAssignableFrom(t) && !t.IsAbstract)
                 {
                     object value = f.GetValue(target) ?? New(t);
