@@ -47,6 +47,9 @@ public class Player
                 case "pause": Host.Pause(true); break;
                 case "resume": Host.Pause(false); break;
                 case "quit": Host.Quit(); return false;
+                case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest)); break;
+                case "press": case "move": Input.SetMouse(true, Point(rest)); break;
+                case "release": Input.SetMouse(false, Input.mousePosition); break;
                 default: Call(words[0], rest); break;
             }
         }
@@ -56,7 +59,16 @@ public class Player
             output.WriteLine("! " + inner.GetType().Name + ": " + inner.Message);
         }
         Wait(Host.FrameSeconds);
+        if ((words[0] == "move" || words[0] == "release") && UnityEngine.Object.FindObjectOfType<Camera>() is Camera camera)
+            output.WriteLine("[camera " + (Math.Round(camera.transform.position.y, 2) + 0.0).ToString(CultureInfo.InvariantCulture) + "]");
         return true;
+    }
+
+    // "X Y": a point on the 1080x1920 screen.
+    static Vector3 Point(string text)
+    {
+        var xy = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        return new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0);
     }
 
     public void Wait(float seconds)

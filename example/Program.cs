@@ -13,7 +13,7 @@ public static class Program
         var player = new Player(Console.Out);
         player.Start();
         string line;
-        while ((line = Console.ReadLine()) != null && player.Step(line))
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null && player.Step(line))
         {
         }
         timeServer.Stop();

@@ -71,14 +71,39 @@ public static partial class Scenes
         Booths(objects[typeof(Shop)], "purchasedBooth", 6);
         Days(objects[typeof(DailyGifts)]);
         Floors(objects[typeof(SkillBuilder)]);
+        Set(objects[typeof(SkillBuilder)], "openAnimate",
+            Child(objects[typeof(SkillBuilder)].gameObject, "openAnimate", typeof(RectTransform), typeof(Animation)).GetComponent<Animation>());
         Events(objects[typeof(EventController)]);
         Items(objects[typeof(Gacha)], "properties", 9);
         Items(objects[typeof(WorldMap)], "mineItems", 5);
         Items(objects[typeof(Collectible)], "skinItems", 3);
         Items(objects[typeof(DailyMission)], "missionElement", 3);
         Finish(objects.Values.Concat(Get<Fence[]>(controller, "fenceGroup")));
+        Get<GameObject>(objects[typeof(WorldMap)], "prestigePopup").SetActive(false);
+        Set(objects[typeof(EventController)], "worldMap", Get(objects[typeof(Graphic)], "popup.worldMap"));
         Effects(objects[typeof(Graphic)]);
         Steps(objects[typeof(Graphic)]);
+        Get<GameObject>(objects[typeof(DailyMission)], "dailyMissionButton").SetActive(false);
+        Managed(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(DailyGifts)], objects[typeof(Gacha)], objects[typeof(EventController)],
+            objects[typeof(Confirm)]);
+    }
+
+    // The manager, shop, daily gift and chest popups' OnClick entries and closed dialogs, as the scene file holds them.
+    static void Managed(Component manager, Component shop, Component dailyGifts, Component gacha, Component events, Component confirm)
+    {
+        Get<Button>(manager, "hireButton").onClick.AddListener(() => ((Manager)manager).HireManager(false));
+        Click(shop, "superCashAds.watchAdsButton", "WatchAdsToGetSuperCash");
+        Click(dailyGifts, "collectButton", "CollectGift");
+        Set(gacha, "eventReward", Get(events, "rewardPopup"));
+        foreach (var (owner, field) in new[] { (manager, "overlay"), (manager, "confirmPopup"), (shop, "chestInfoPopup"),
+            (shop, "chestInfoOverlay"), (gacha, "eventReward"), (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup") })
+            Get<GameObject>(owner, field).SetActive(false);
+    }
+
+    static void Click(Component component, string button, string method)
+    {
+        Get<Button>(component, button).onClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(
+            typeof(UnityEngine.Events.UnityAction), component, method));
     }
 
     // A row of children, one component each (null: a plain object).

@@ -69,7 +69,7 @@ public class Transporter : MonoBehaviour
             yield return new WaitForSeconds((float)(carried / loadingSpeed));
 
             if (carried > 0)
-                Controller.instance.SetCash(carried);
+                Controller.instance.SetCash(carried * Boost.instance.BoostEffective);
         } while (warehouse.Profiles != null);
 
         yield return Walk(restingPosition);

@@ -10,7 +10,7 @@ using Xunit;
 // Plays the game through the example's scenes, as a player would, on a save of its own.
 public abstract class GameTest : IDisposable
 {
-    static readonly TimeServer server = Scenes.StartTimeServer();
+    protected static readonly TimeServer server = Scenes.StartTimeServer();
 
     protected readonly StringWriter output = new StringWriter();
     protected readonly Player player;
@@ -18,6 +18,7 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
+        Scenes.ServerUrl = server.Url;
         System.Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
         GalriTraUtils.AdsLoaded = true;
         StubStore.PayNext = false;

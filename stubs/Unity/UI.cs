@@ -160,7 +160,8 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
+        private float m_FillAmount = 1f;
+        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public void SetNativeSize()
         {
             if (sprite != null) ((RectTransform)transform).sizeDelta = sprite.m_Size;
