@@ -160,7 +160,12 @@ public class Player
         var dot = reference.IndexOf('.');
         object value = Find(reference.Substring(0, dot));
         foreach (var name in reference.Substring(dot + 1).Split('.'))
-            value = value.GetType().GetField(name, All).GetValue(value);
+        {
+            var index = name.Split('[', ']');
+            value = value.GetType().GetField(index[0], All).GetValue(value);
+            if (index.Length > 1)
+                value = ((IList)value)[int.Parse(index[1])];
+        }
         if (value is Button button)
         {
             if (button.interactable)

@@ -241,10 +241,8 @@ public class MainMineTests : GameTest
         Start();
         Play("Controller.UnlockMineShaftWithCash", "Controller.SetCash 1000000");
         foreach (var part in new[] { "MineShaft", "Elevator", "Warehouse" })
-            Assert.DoesNotContain("! ", Play("tap " + part + ".levelButton",
-                "Controller.SetUpgrade" + part + "Step 1", "Controller.Upgrade" + part, "Controller.SetUpgrade" + part + "Step 10",
-                "Controller.Upgrade" + part, "Controller.SetUpgrade" + part + "Step 50", "Controller.Upgrade" + part,
-                "Controller.Close" + part + "Popup"));
+            Assert.DoesNotContain("! ", Play(new[] { 1, 10, 50 }.SelectMany(step => new[] { "Controller.SetUpgrade" + part + "Step " + step,
+                "Controller.Upgrade" + part }).Prepend("tap " + part + ".levelButton").Append("Controller.Close" + part + "Popup").ToArray()));
         Assert.Equal((62, 62, 62), (Find<MineShaft>().Property.level, Lift.level, Warehouse.instance.Property.level));
 
         Assert.DoesNotContain("! ", Play("tap Elevator.levelButton", "Controller.SetUpgradeElevatorStep 0", "Controller.UpgradeElevator", "show Graphic"));
