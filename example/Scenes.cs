@@ -232,7 +232,7 @@ public static partial class Scenes
     static void BuildEvents()
     {
         var objects = Build(typeof(_Events), typeof(_EventSystem), typeof(_EventConfiguration), typeof(_EventBoost), typeof(_EventGraphic),
-            typeof(_EventManager), typeof(_EventElevator), typeof(_EventWarehouse), typeof(_CollectGift), typeof(Recollect), typeof(Notify));
+            typeof(_EventManager), typeof(_EventElevator), typeof(_EventWarehouse), typeof(_CollectGift), typeof(_Recollect), typeof(Notify));
         Camera();
         var events = objects[typeof(_Events)];
         Position(events, "barrier", new Vector3(0, -3, 0));

@@ -6,7 +6,6 @@ public class Recollect : MonoBehaviour
     [SerializeField] private float delay;
     [SerializeField] private int minOfflineTime;
     [SerializeField] private Graphic graphic;
-    [SerializeField] private _EventGraphic eventGraphic;
     [SerializeField] private _CollectGift collectGift;
 
     private double cash;
@@ -34,16 +33,8 @@ public class Recollect : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
 
-        if (graphic != null)
-        {
-            graphic.RecollectDisplay(cash);
-            graphic.ShowPopup(true, Graphic.Dialog.Recollect);
-        }
-        else
-        {
-            eventGraphic.RecollectDisplay(cash);
-            eventGraphic.ShowPopup(true, _EventGraphic.Dialog.Recollect);
-        }
+        graphic.RecollectDisplay(cash);
+        graphic.ShowPopup(true, Graphic.Dialog.Recollect);
     }
 
     public void WatchAdsToRecollect()
@@ -60,11 +51,7 @@ public class Recollect : MonoBehaviour
     public void Close()
     {
         cash = 0;
-
-        if (graphic != null)
-            graphic.ShowPopup(false, Graphic.Dialog.Recollect);
-        else
-            eventGraphic.ShowPopup(false, _EventGraphic.Dialog.Recollect);
+        graphic.ShowPopup(false, Graphic.Dialog.Recollect);
     }
 
     private void handleReward(int type)

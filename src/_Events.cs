@@ -54,7 +54,7 @@ public class _Events : MonoBehaviour
     [SerializeField] private _EventWarehouse warehouse;
     [SerializeField] private _EventConfiguration configuration;
     [SerializeField] private _CollectGift collectGift;
-    [SerializeField] private Recollect recollect;
+    [SerializeField] private _Recollect recollect;
 
     [SerializeField] private Transform barrier;
 
