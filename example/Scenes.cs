@@ -96,7 +96,8 @@ public static partial class Scenes
         Click(dailyGifts, "collectButton", "CollectGift");
         Set(gacha, "eventReward", Get(events, "rewardPopup"));
         foreach (var (owner, field) in new[] { (manager, "overlay"), (manager, "confirmPopup"), (shop, "chestInfoPopup"),
-            (shop, "chestInfoOverlay"), (gacha, "eventReward"), (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup") })
+            (shop, "chestInfoOverlay"), (gacha, "eventReward"), (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup"),
+            (events, "overlay"), (events, "eventPopup"), (events, "eventPackPopup"), (events, "loadingFake.screen") })
             Get<GameObject>(owner, field).SetActive(false);
     }
 
