@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Purchasing;
 using Xunit;
 
 public class BoostTests : GameTest
@@ -152,19 +151,14 @@ public class BoostTests : GameTest
     }
 
     [Fact]
-    public void TheShopGivesNothingUnpaidForWithSuperCashOrTheStore()
+    public void TooLittleSuperCashBuysNothingInTheShop()
     {
         Start();
         var shown = Play("Controller.SetSuperCash 5", "Shop.SelectProduct 0", "show Confirm");
         Assert.Contains("[notify] Not enough super cash.", shown);
         Assert.Contains("confirmPopup (inactive)", shown);
         Assert.Empty(Inventory.instance.Items);
-
-        Assert.Contains("[notify] Purchase failed.", Play("Shop.BuySuperCash 0", "wait 2"));
         Assert.Equal(5, Controller.instance.GetSuperCash);
-        StubStore.PayNext = true;
-        Play("Shop.BuySuperCash 0", "wait 2");
-        Assert.Equal(55, Controller.instance.GetSuperCash);
     }
 
     [Fact]

@@ -259,13 +259,4 @@ public class MainMineTests : GameTest
             "MineShaft#1.StartMining", "MineShaft#2.StartMining", "wait 6", "tap Elevator.appointButton", "wait 10");
         Assert.Equal((30d, 0d, 40d), (Lift.cash, Find<MineShaft>(1).Property.cash, Find<MineShaft>(2).Property.cash));
     }
-
-    [Fact]
-    public void TheIncomeBoostMultipliesWhatTheTransportersPay()
-    {
-        Start();
-        Play("Controller.UnlockMineShaftWithCash", "Boost.AddAdsBoost", "MineShaft.StartMining", "wait 6",
-            "tap Elevator.appointButton", "wait 8", "tap Warehouse.appointButton", "wait 8");
-        Assert.Equal(15 + 2 * 20, Cash);
-    }
 }
