@@ -32,7 +32,8 @@ public class Player
     // Returns false once the player has quit.
     public bool Step(string line)
     {
-        line = line.Trim();
+        var comment = line.IndexOf(" #");
+        line = (comment >= 0 ? line.Substring(0, comment) : line).Trim();
         if (line.Length == 0 || line.StartsWith("#"))
             return true;
         var words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
