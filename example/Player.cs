@@ -72,7 +72,7 @@ public class Player
         return new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0);
     }
 
-    public void Wait(float seconds)
+    void Wait(float seconds)
     {
         var end = Time.time + seconds;
         do
@@ -102,7 +102,7 @@ public class Player
     }
 
     // "Type" or "Type#n": the scene's n-th (from 1) live instance of that game or stand-in component.
-    public static Component Find(string reference)
+    static Component Find(string reference)
     {
         var parts = reference.Split('#');
         var type = FindType(parts[0]);
@@ -181,14 +181,14 @@ public class Player
     }
 
     // Every text reachable from the component's serialized fields, and which GameObject fields are active.
-    public void Show(Component component)
+    void Show(Component component)
     {
         output.WriteLine("-- " + component.GetType().Name);
         foreach (var line in Texts(component, string.Empty, 0))
             output.WriteLine(line);
     }
 
-    public static IEnumerable<string> Texts(object holder, string path, int depth)
+    static IEnumerable<string> Texts(object holder, string path, int depth)
     {
         if (depth > 4)
             yield break;

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The host's scene builders: what the game's scene files and prefabs would hold, built in code.
-public static partial class Scenes
+public static class Scenes
 {
     const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
@@ -204,10 +204,7 @@ public static partial class Scenes
         {
             var values = Get(graphic, popup);
             foreach (var field in values.GetType().GetFields().Where(f => f.FieldType == typeof(Text) && !f.Name.StartsWith("bonus")))
-            {
-                var effect = ((Text)field.GetValue(values)).gameObject.AddComponent<UpgradeEffect>();
-                Host.Fill(effect.gameObject);
-            }
+                ((Text)field.GetValue(values)).gameObject.AddComponent<UpgradeEffect>();
         }
     }
 
@@ -310,8 +307,6 @@ public static partial class Scenes
     {
         Set(manager, "profileItem", Prefab("ProfileItem", typeof(RectTransform), profileItem));
         Set(manager, "overviewItem", Prefab("OverviewItem", typeof(RectTransform), overviewItem));
-        foreach (var field in manager.GetType().GetFields(All).Where(f => f.FieldType == typeof(Sprite[]) && f.GetValue(manager) == null))
-            field.SetValue(manager, new Sprite[0]);
     }
 
     // What the scene file holds beyond the scene fill: own buttons, manager spots, level arrows; then the fill,

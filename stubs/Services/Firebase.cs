@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace Firebase
 {
-    public enum DependencyStatus { Available, UnavailableOther }
+    public enum DependencyStatus { Available }
 
     public static class FirebaseApp
     {
@@ -27,7 +27,7 @@ namespace Firebase
             base.ContinueWith(continuation, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, InlineScheduler.Instance);
     }
 
-    public class InlineScheduler : TaskScheduler
+    internal class InlineScheduler : TaskScheduler
     {
         public static readonly InlineScheduler Instance = new InlineScheduler();
 

@@ -1,4 +1,4 @@
-// Stands in for the second ad SDK's MyAdvertisement: watchedAds (set by a test) spares the player forced interstitials.
+// Stands in for the second ad SDK's MyAdvertisement: watchedAds, which spares the player forced interstitials, stays false.
 public class MyAdvertisement
 {
     public static MyAdvertisement instance = new MyAdvertisement();

@@ -11,9 +11,9 @@ public class TimeServer
 {
     private readonly TcpListener listener;
 
-    public TimeServer(int port = 0)
+    public TimeServer()
     {
-        listener = new TcpListener(IPAddress.Loopback, port);
+        listener = new TcpListener(IPAddress.Loopback, 0);
     }
 
     // What get_time answers; a test may set another clock (e.g. tomorrow).

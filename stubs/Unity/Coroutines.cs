@@ -7,18 +7,15 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         internal bool done;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private object waiting;
@@ -28,7 +25,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            root = routine;
             stack.Push(routine);
         }
 
@@ -41,7 +37,7 @@ namespace UnityEngine
             if (Time.frameCount <= frame) return;
             switch (waiting)
             {
-                case WaitForSeconds _: if (Time.timeAsDouble + 1e-6 < until) return; break;
+                case WaitForSeconds _: if (Time.now + 1e-6 < until) return; break;
                 case Coroutine other: if (!other.done) return; break;
                 case WWW www: www.Wait(); break;
             }
@@ -63,21 +59,20 @@ namespace UnityEngine
                 }
                 waiting = stack.Peek().Current;
                 if (waiting is IEnumerator nested) { stack.Push(nested); continue; }
-                if (waiting is WaitForSeconds wait) until = Time.timeAsDouble + wait.seconds;
+                if (waiting is WaitForSeconds wait) until = Time.now + wait.seconds;
                 frame = Time.frameCount;
                 return;
             }
         }
     }
 
-    public class WWW : IDisposable
+    public class WWW
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Task<(string text, string error)> request;
 
         public WWW(string url)
         {
-            this.url = url;
             request = Get(url);
         }
 
@@ -95,10 +90,8 @@ namespace UnityEngine
         }
 
         internal void Wait() => request.Wait();
-        public string url { get; }
-        public bool isDone => request.IsCompleted;
+        private bool isDone => request.IsCompleted;
         public string error => isDone ? request.Result.error : null;
         public string text => isDone ? request.Result.text : "";
-        public void Dispose() { }
     }
 }

@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Component> components = new List<Component>();
         internal static readonly List<Coroutine> routines = new List<Coroutine>();
-        private static readonly List<(Object target, double time)> doomed = new List<(Object, double)>();
+        private static readonly List<Object> doomed = new List<Object>();
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
@@ -35,9 +35,8 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.deltaTime = FrameSeconds * Time.timeScale;
-            Time.now += Time.deltaTime;
-            Time.unscaledNow += FrameSeconds;
+            Time.deltaTime = FrameSeconds;
+            Time.now += FrameSeconds;
             foreach (MonoBehaviour b in Live().OfType<MonoBehaviour>().ToArray())
                 if (b.on && !b.started && !b.destroyed)
                 {
@@ -49,11 +48,6 @@ namespace UnityEngine
             foreach (Coroutine routine in routines.ToArray()) routine.Resume();
             routines.RemoveAll(r => r.done);
             EndOfFrame();
-        }
-
-        public static void Run(float seconds)
-        {
-            for (double end = Time.unscaledNow + seconds - 1e-6; Time.unscaledNow < end;) Frame();
         }
 
         public static void Pause(bool paused) { foreach (var b in Live().OfType<MonoBehaviour>().ToArray()) Send(b, "OnApplicationPause", paused); }
@@ -74,9 +68,8 @@ namespace UnityEngine
             nextScene = null;
             holding = 0;
             QuitRequested = quitSent = false;
-            Time.now = Time.unscaledNow = Time.deltaTime = 0;
+            Time.now = Time.deltaTime = 0;
             Time.frameCount = 0;
-            Time.timeScale = 1f;
             Input.Clear();
             Application.openedUrls.Clear();
             PlayerPrefs.Reload();
@@ -86,9 +79,9 @@ namespace UnityEngine
         {
             while (true)
             {
-                var due = doomed.Where(d => d.time <= Time.now + 1e-6).ToList();
-                doomed.RemoveAll(d => d.time <= Time.now + 1e-6);
-                foreach (var d in due) DestroyNow(d.target);
+                var due = doomed.ToList();
+                doomed.Clear();
+                foreach (Object target in due) DestroyNow(target);
                 if (nextScene != null) Switch();
                 else if (due.Count == 0) break;
             }
@@ -201,10 +194,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void Destroy(Object target, float delay)
+        internal static void Destroy(Object target)
         {
-            if (target == null) return;
-            doomed.Add((target, Time.now + delay));
+            if (target != null) doomed.Add(target);
         }
 
         internal static void DestroyNow(Object target)
@@ -296,11 +288,10 @@ namespace UnityEngine
             {
                 root = CloneTree(source, map);
                 root.name = source.name + "(Clone)";
-                if (source.asset) root.active = true;
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component c) CopyFields(c, pair.Value, map);
                 if (parent != null) root.transform.SetParent(parent, worldStays);
-                if (position.HasValue) { root.transform.position = position.Value; root.transform.rotation = rotation; }
+                if (position.HasValue) { root.transform.position = position.Value; root.transform.eulerAngles = rotation.eulerAngles; }
             }
             finally { holding--; }
             if (holding == 0 && root.activeInHierarchy)
@@ -401,26 +392,18 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double now, unscaledNow;
+        internal static double now;
         public static float deltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
+        internal static int frameCount;
         public static float time => (float)now;
-        internal static double timeAsDouble => now;
-        public static float realtimeSinceStartup => (float)unscaledNow;
+        public static float realtimeSinceStartup => (float)now;
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => Host.nextScene = sceneName;
-        public static Scene GetActiveScene() => new Scene { name = Host.ActiveScene };
     }
 }

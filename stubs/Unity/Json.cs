@@ -53,12 +53,8 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type) =>
-            string.IsNullOrWhiteSpace(json) ? null : JsonConvert.DeserializeObject(json, type, settings);
+        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, settings);
+        public static T FromJson<T>(string json) => string.IsNullOrWhiteSpace(json) ? default : JsonConvert.DeserializeObject<T>(json, settings);
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
     }
 
@@ -75,23 +71,19 @@ namespace UnityEngine
                 values = new Dictionary<string, object>();
                 if (File.Exists(FilePath))
                     foreach (var pair in JObject.Parse(File.ReadAllText(FilePath)))
-                        values[pair.Key] = pair.Value.Type == JTokenType.Integer ? pair.Value.Value<int>()
-                            : pair.Value.Type == JTokenType.Float ? pair.Value.Value<float>() : (object)pair.Value.ToString();
+                        values[pair.Key] = pair.Value.Type == JTokenType.Integer ? pair.Value.Value<int>() : (object)pair.Value.ToString();
                 return values;
             }
         }
 
         internal static void Reload() => values = null;
-        public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
+        private static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
         private static void Set(string key, object value) { Values[key] = value; Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
     }
 }

@@ -9,7 +9,7 @@ namespace UnityEngine
     public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public class RequireComponent : Attribute { public readonly Type type; public RequireComponent(Type type) { this.type = type; } }
+    internal class RequireComponent : Attribute { public readonly Type type; public RequireComponent(Type type) { this.type = type; } }
 
     public class Object
     {
@@ -30,10 +30,8 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => Host.Clone(original, null, false, null, Quaternion.identity);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, false, null, Quaternion.identity);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => Host.Clone(original, parent, instantiateInWorldSpace, null, Quaternion.identity);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Host.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Host.Clone(original, parent, false, position, rotation);
-        public static void Destroy(Object obj, float t = 0f) => Host.Destroy(obj, t);
+        public static void Destroy(Object obj) => Host.Destroy(obj);
         public static void DontDestroyOnLoad(Object target) => (target as GameObject ?? (target as Component)?.gameObject).transform.root.gameObject.keep = true;
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Host.Live().FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy);
@@ -44,17 +42,14 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool asset, keep, active = true;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             Host.objects.Add(this);
             transform = (Transform)Host.Attach(this, typeof(Transform));
-            foreach (Type type in components) AddComponent(type);
         }
 
         public Transform transform { get; internal set; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsAsset => transform.root.gameObject.asset;
@@ -92,7 +87,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -113,9 +107,7 @@ namespace UnityEngine
     {
         internal bool started;
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Host.Send(this, methodName));
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopCoroutine(IEnumerator routine) => Host.StopCoroutines(r => ReferenceEquals(r.owner, this) && r.root == routine);
         public void StopAllCoroutines() => Host.StopCoroutines(r => ReferenceEquals(r.owner, this));
     }
 
@@ -169,7 +161,6 @@ namespace UnityEngine
             get => parentTransform == null ? m_LocalEulerAngles : Wrap(parentTransform.eulerAngles + m_LocalEulerAngles);
             set => m_LocalEulerAngles = Wrap(parentTransform == null ? value : value - parentTransform.eulerAngles);
         }
-        public Quaternion rotation { get => Quaternion.Euler(eulerAngles); set => eulerAngles = value.eulerAngles; }
 
         private static Vector3 Wrap(Vector3 v) => new Vector3(Mathf.Repeat(v.x, 360f), Mathf.Repeat(v.y, 360f), Mathf.Repeat(v.z, 360f));
         private static Vector3 Divide(Vector3 v, Vector3 s) => new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);

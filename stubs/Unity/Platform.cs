@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { Escape = 27 }
 
     public static class Input
     {
@@ -46,7 +46,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Host.Log(message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Host.Log(message?.ToString() ?? "Null");
         public static void LogError(object message) => Host.Log(message?.ToString() ?? "Null");
         public static void LogException(Exception exception) => Host.Log(exception.ToString());
     }
@@ -60,14 +59,7 @@ namespace UnityEngine
         private const float width = 1080f, height = 1920f;
         public float aspect => width / height;
 
-        public static Camera main
-        {
-            get
-            {
-                Camera found = (Camera)FindObjectOfType(typeof(Camera));
-                return found != null ? found : new GameObject("Main Camera").AddComponent<Camera>();
-            }
-        }
+        public static Camera main => (Camera)FindObjectOfType(typeof(Camera));
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {

@@ -10,9 +10,8 @@ namespace Spine
     public class Skeleton
     {
         public Skin Skin { get; private set; }
-        public bool AtSetupPose { get; private set; } = true;
-        public void SetSkin(string skinName) { Skin = new Skin(skinName); AtSetupPose = false; }
-        public void SetToSetupPose() => AtSetupPose = true;
+        public void SetSkin(string skinName) => Skin = new Skin(skinName);
+        public void SetToSetupPose() { }
     }
 }
 

@@ -12,24 +12,18 @@ namespace UnityEngine
         [SerializeField] internal Vector2 m_Size = new Vector2(100f, 100f);
     }
 
-    public class Renderer : Component
-    {
-        [SerializeField] private bool m_Enabled = true;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-    }
-
-    public class SpriteRenderer : Renderer
+    public class SpriteRenderer : Component
     {
         public Sprite sprite;
         public Color color = Color.white;
     }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public class AnimationClip : Object
     {
         [SerializeField] private float m_Length = 0.5f;
-        public float length { get => m_Length; set => m_Length = value; }
+        public float length => m_Length;
     }
 
     public class Animation : Behaviour
@@ -41,18 +35,15 @@ namespace UnityEngine
         private readonly Queue<AnimationClip> queued = new Queue<AnimationClip>();
 
         public WrapMode wrapMode { get => m_WrapMode; set => m_WrapMode = value; }
-        public void AddClip(AnimationClip clip, string newName) { clip.name = newName; clips.Add(clip); }
         // Unity answers null for a clip not added; here an unknown name gets a clip of the default length.
         public AnimationClip GetClip(string name) => clips.FirstOrDefault(c => c.name == name) ?? Added(name);
-        private AnimationClip Added(string name) { AddClip(new AnimationClip(), name); return clips[clips.Count - 1]; }
+        private AnimationClip Added(string name) { var clip = new AnimationClip { name = name }; clips.Add(clip); return clip; }
         public bool isPlaying => Current != null;
-        public bool Play() => Play(clips.FirstOrDefault()?.name ?? "Default");
-        public bool Play(string name)
+        public void Play(string name)
         {
             queued.Clear();
             playing = GetClip(name);
-            end = Time.timeAsDouble + playing.length;
-            return true;
+            end = Time.now + playing.length;
         }
         public void PlayQueued(string name)
         {
@@ -65,7 +56,7 @@ namespace UnityEngine
         {
             get
             {
-                while (playing != null && m_WrapMode != WrapMode.Loop && Time.timeAsDouble >= end)
+                while (playing != null && m_WrapMode != WrapMode.Loop && Time.now >= end)
                 {
                     playing = queued.Count > 0 ? queued.Dequeue() : null;
                     if (playing != null) end += playing.length;
@@ -75,40 +66,20 @@ namespace UnityEngine
         }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string state;
-        public bool IsName(string name) => state == name;
-    }
-
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        private string state = "";
         public float speed = 1f;
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
-        public void Play(string stateName) => state = stateName;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state };
+        public void SetTrigger(string name) { }
+        public void Play(string stateName) { }
     }
 
-    public class AudioClip : Object
-    {
-        [SerializeField] private float m_Length = 1f;
-        public float length => m_Length;
-    }
+    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public bool mute, loop;
-        private double end = -1;
-        public bool isPlaying => end >= 0 && (loop || Time.timeAsDouble < end);
-        public void Play() => end = clip == null ? -1 : Time.timeAsDouble + clip.length;
-        public void Stop() => end = -1;
-        public void PlayOneShot(AudioClip oneShot) => lastOneShot = oneShot;
-        public AudioClip lastOneShot { get; private set; }
+        public void Play() { }
+        public void PlayOneShot(AudioClip clip) { }
     }
 }
 
@@ -129,8 +100,6 @@ namespace UnityEngine.Events
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         private readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         // Host side (as the inspector's OnClick list): a call on a component, kept through Instantiate and pointed at the clone.
         public void AddPersistentListener(UnityAction call) => m_PersistentCalls.Add(new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name });
         public void Invoke()
@@ -154,7 +123,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = "";
-        public virtual string text { get => m_Text; set => m_Text = value; }
+        public string text { get => m_Text; set => m_Text = value; }
     }
 
     public class Image : MaskableGraphic
@@ -178,13 +147,12 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : Behaviour
     {
-        public RectTransform content;
     }
 }
 
@@ -199,6 +167,5 @@ namespace TMPro
     {
         [UnityEngine.SerializeField] private string m_text = "";
         public string text { get => m_text; set => m_text = value; }
-        public UnityEngine.Color color = UnityEngine.Color.white;
     }
 }
