@@ -9,7 +9,6 @@ public class _EventFence : MonoBehaviour
     {
         public double cashPrice;
         public int superCashPrice;
-        public int duration;
         public int remaining;
         public int reduced;         // Seconds of the timer that one super cash takes off
         public bool process;

@@ -5,8 +5,6 @@ public class _EventSystem : MonoBehaviour
 {
     public static _EventSystem instance;
 
-    private Profile cacheProfile;
-
     [SerializeField] private _EventConfiguration configuration;
 
     private void Awake()
@@ -88,7 +86,6 @@ public class _EventSystem : MonoBehaviour
         return new _EventFence.Properties()
         {
             cashPrice = Math.Round(GetMineShaftUnlockPrice(floor) / configuration.mineShaft.stepFactor),
-            duration = block.blockTime,
             remaining = block.blockTime,
             reduced = block.processReduceTime,
             superCashPrice = Mathf.CeilToInt(block.blockTime / (float)block.processReduceTime),
@@ -165,7 +162,19 @@ public class _EventSystem : MonoBehaviour
         double price = GetUpgradePrice(level, 1, position, floor);
         price -= (price / 100) * reduce;
 
-        return (int)Math.Log(((cash / price) * (factor - 1)) + 1, factor);
+        int step = (int)Math.Log(((cash / price) * (factor - 1)) + 1, factor);
+
+        return Math.Min(step, GetMaxLevel(position) - level);
+    }
+
+    private int GetMaxLevel(Position position)
+    {
+        switch (position)
+        {
+            case Position.Elevator: return configuration.elevator.maxLevel;
+            case Position.Warehouse: return configuration.warehouse.maxLevel;
+            default: return configuration.mineShaft.maxLevel;
+        }
     }
 
     public double GetManagerPrice(int count, Position position)
@@ -184,7 +193,7 @@ public class _EventSystem : MonoBehaviour
 
     public Profile GetManagerProfile(Position position, double price)
     {
-        cacheProfile = new Profile();
+        Profile cacheProfile = new Profile();
         cacheProfile.position = position;
         cacheProfile.price = price;
 

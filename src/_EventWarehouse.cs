@@ -37,7 +37,6 @@ public class _EventWarehouse : MonoBehaviour
         }
     }
 
-    private int                      working;
     private Profile                  profile;
     private Properties               properties;
     private Coroutine                managerCooldown;
@@ -45,6 +44,7 @@ public class _EventWarehouse : MonoBehaviour
     private WarehouseBoost           warehouseBoost;
     private WaitForSeconds           waitForSeconds;
     private List<Transform>          transporters;
+    private List<Transform>          working = new List<Transform>();
 
     [SerializeField] float           transporterOffset = 0f;
 
@@ -117,7 +117,7 @@ public class _EventWarehouse : MonoBehaviour
             transporter.transform.parent = warehouseGroup;
             transporters.Add(transporter.transform);
 
-            if (working > 0) StartCoroutine(Transport(transporter.transform));
+            if (working.Count > 0) StartCoroutine(Transport(transporter.transform));
         }
     }
 
@@ -130,11 +130,10 @@ public class _EventWarehouse : MonoBehaviour
 
     public void StartTransport()
     {
-        if (working > 0) return;
-
         appointButton.Interactable(false);
 
-        for (int i = 0; i < transporters.Count; i++) StartCoroutine(Transport(transporters[i]));
+        for (int i = 0; i < transporters.Count; i++)
+            if (!working.Contains(transporters[i])) StartCoroutine(Transport(transporters[i]));
     }
 
     private IEnumerator Walking(Transform transporter, float x)
@@ -151,7 +150,7 @@ public class _EventWarehouse : MonoBehaviour
     // To the elevator, load its cash, back to the warehouse, unload and pay it
     private IEnumerator Transport(Transform transporter)
     {
-        working++;
+        working.Add(transporter);
         float restingPosition = transporter.position.x;
 
         do
@@ -175,9 +174,9 @@ public class _EventWarehouse : MonoBehaviour
             }
         } while (profile != null);
 
-        working--;
+        working.Remove(transporter);
 
-        if (working == 0) appointButton.Interactable(true);
+        if (working.Count == 0) appointButton.Interactable(true);
     }
 
     private void ActiveSkill()

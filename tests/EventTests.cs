@@ -132,6 +132,8 @@ public class EventTests : GameTest
         Assert.Equal(96, system.GetUpgradePrice(1, 1, Position.MineShaft, 2));
         Assert.Equal(5, system.GetMaxUpgradeLevel(1000, 1, 0, Position.Elevator, 0));
         Assert.Equal(8, system.GetMaxUpgradeLevel(1000, 1, 50, Position.Elevator, 0));
+        // Never past the max level: a maxed shaft shows no level-up arrow and the max step stays buyable.
+        Assert.Equal((3, 0), (system.GetMaxUpgradeLevel(1e9, 2, 0, Position.MineShaft, 0), system.GetMaxUpgradeLevel(1e9, 5, 0, Position.MineShaft, 0)));
         Assert.Equal((3, 0, 5, 3, int.MaxValue, 5), (system.GetNextBoostAtLevel(1, Position.MineShaft), system.GetLastBoostAtLevel(1, Position.MineShaft),
             system.GetNextBoostAtLevel(3, Position.MineShaft), system.GetLastBoostAtLevel(3, Position.MineShaft),
             system.GetNextBoostAtLevel(5, Position.MineShaft), system.GetLastBoostAtLevel(5, Position.MineShaft)));
@@ -154,6 +156,13 @@ public class EventTests : GameTest
             Assert.Equal(elevator.experience == Experience.Junior ? 60 : elevator.experience == Experience.Senior ? 50 : 40, elevator.cooldown);
             Assert.DoesNotContain(system.GetManagerProfile(Position.MineShaft, 20).skill, new[] { Skill.LoadExpansion, Skill.MovementSpeed, Skill.LoadingSpeed });
         }
+
+        // A manager hired while one transporter of a tapped trip is back and the other still carries sets both going.
+        Find<_EventElevator>().SetCash(400);
+        Play("tap _EventWarehouse.appointButton", "wait 4");
+        Hire("_EventWarehouse");
+        Play("wait 2");
+        Assert.All(Field<System.Collections.Generic.List<Transform>>(Find<_EventWarehouse>(), "transporters"), t => Assert.True(t.position.x < 4));
     }
 
     [Fact]
