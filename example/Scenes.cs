@@ -309,7 +309,7 @@ public static class Scenes
         Set(manager, "overviewItem", Prefab("OverviewItem", typeof(RectTransform), overviewItem));
     }
 
-    // What the scene file holds beyond the scene fill: own buttons, manager spots, level arrows; then the fill,
+    // What the scene file holds beyond the scene fill: own buttons, manager spots, boost auras (off), level arrows; then the fill,
     // and every popup starts closed.
     static void Finish(IEnumerable<Component> objects)
     {
@@ -336,6 +336,12 @@ public static class Scenes
                     var spot = Child(component.gameObject, field.Name);
                     Child(spot, "Manager", typeof(Spine.Unity.SkeletonAnimator));
                     field.SetValue(component, spot);
+                }
+                else if (field.Name == "boostAura")
+                {
+                    var aura = Child(component.gameObject, field.Name);
+                    aura.SetActive(false);
+                    field.SetValue(component, aura);
                 }
                 else if (field.Name == "levelUpArrows")
                     field.SetValue(component, Enumerable.Range(0, 3).Select(i => Child(component.gameObject, "Arrow " + i)).ToArray());

@@ -43,7 +43,6 @@ public class Boost : MonoBehaviour
     {
         instance = this;
         waitForSeconds = new WaitForSeconds(1);
-        GalriTraUtils.THIS.handleFalse += handleFalse;
         GalriTraUtils.THIS.handleReward += handleReward;
     }
 
@@ -150,15 +149,8 @@ public class Boost : MonoBehaviour
         }
     }
 
-    private void handleFalse()
-    {
-        Notify.instance.ShowNotification("No video rewarded.");
-        Sound.instance.Play("Notification");
-    }
-
     private void OnDisable()
     {
-        GalriTraUtils.THIS.handleFalse -= handleFalse;
         GalriTraUtils.THIS.handleReward -= handleReward;
     }
 }

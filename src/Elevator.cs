@@ -234,6 +234,7 @@ public class Elevator : MonoBehaviour
                 elevatorBoost.loadExpansion = profile.effective;
                 break;
             case Skill.MovementSpeedAndLoadingSpeed:
+            case Skill.MultiplyTotalTransportation:
                 elevatorBoost.movementSpeed = profile.effective;
                 elevatorBoost.loadingSpeed = profile.effective;
                 break;

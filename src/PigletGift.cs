@@ -35,7 +35,7 @@ public class PigletGift : MonoBehaviour
         while (true)
         {
             yield return interval;
-            if (pig.gameObject.activeSelf || opened || Random.Range(0, 100) >= AppearRate())
+            if (opened || Random.Range(0, 100) >= AppearRate())
                 continue;
 
             pig.gameObject.SetActive(true);

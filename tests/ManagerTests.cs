@@ -103,6 +103,12 @@ public class ManagerTests : GameTest
         Add(3);
         Assert.Equal((5, 0), (card.level, card.leftCard));
         Assert.Equal(cash + 2 * 3600, Cash);
+
+        manager.AddManagerCard(new ManagerCard { position = Position.Elevator, skill = Skill.MultiplyTotalTransportation, leftCard = 10 });
+        var lift = Elevator.instance;
+        (lift.Profiles.experience, lift.Profiles.skill) = (Experience.Expert, Skill.MultiplyTotalTransportation);
+        Play("Elevator.ManagerSkill");
+        Assert.Equal((2, 2), (lift.Boosts.movementSpeed, lift.Boosts.loadingSpeed));
     }
 
     [Fact]
