@@ -25,7 +25,7 @@ public class Boost : MonoBehaviour
     public int IdleCashBoost { get; set; }
     public List<ItemBoost> ItemBoosts { get; set; }
 
-    //  Income multiplier: item boosts added up, times the forever boost, times the ads boost while it runs
+    //  Income multiplier: item boosts added up, times the forever boost, raised by the tower's production percentage, times the ads boost while it runs
     public float BoostEffective
     {
         get
@@ -34,7 +34,7 @@ public class Boost : MonoBehaviour
             for (int i = 0; i < ItemBoosts.Count; i++)
                 items += ItemBoosts[i].boostEffective;
 
-            float total = (items == 0 ? 1 : items) * (ForeverBoost != 0 ? ForeverBoost : 1);
+            float total = (items == 0 ? 1 : items) * (ForeverBoost != 0 ? ForeverBoost : 1) * (1 + SkillBuilder.instance.Property.productionAllMine / 100);
             return adsBoostRemaining > 0 ? total * adsBoostEffective : total;
         }
     }

@@ -166,6 +166,8 @@ public class SkillBuilder : MonoBehaviour
 
     public void UpgradeSkillTree()
     {
+        if (properties.currentSkill >= skillTree.Length)
+            return;
         properties.currentSkill += 1;
         switch (skillTree[properties.currentSkill-1].skillTYPE)
         {

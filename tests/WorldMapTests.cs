@@ -7,12 +7,13 @@ public class WorldMapTests : GameTest
 {
     static Database.Data Data => Find<Controller>().Data;
 
-    // Quits and starts again on a save holding this much cash, as if the player had earned it.
-    void RestartWithCash(double cash)
+    // Quits and starts again on a save holding this much cash and this many floors of the tower, as if the player had earned them.
+    void RestartWithCash(double cash, int floors = 0)
     {
         player.Step("quit");
         var data = JsonUtility.FromJson<Database.Data>(PlayerPrefs.GetString("Data"));
         data.cash = cash;
+        data.skill.currentSkill = data.skill.lastSkill = floors;
         PlayerPrefs.SetString("Data", JsonUtility.ToJson(data));
         Host.Reset();
         Scenes.Register();
@@ -95,6 +96,35 @@ public class WorldMapTests : GameTest
             "MineShaft.ManagerSkill");
         var profile = Find<MineShaft>().Profiles;
         Assert.Equal(profile.maintain * 3 / 2, profile.maintainRemaining);
+    }
+
+    [Fact]
+    public void TheTowersProductionFloorRaisesWhatTheWarehousePaysByItsPercentage()
+    {
+        Start();
+        RestartWithCash(600010);
+        var reset = new[] { "Controller.ResetMine 0", "wait 3", "SkillBuilder.Build", "wait 2", "SkillBuilder.ClosePrestigeTower" };
+        Play(Enumerable.Repeat(reset, 4).SelectMany(r => r).Concat(new[] { "Controller.UnlockMineShaftWithCash", "MineShaft.StartMining", "wait 6",
+            "Elevator.StartRiding", "wait 7" }).ToArray());
+        Assert.Equal(10f, SkillBuilder.instance.Property.productionAllMine);
+        var (lifted, cash) = (Find<Elevator>().Property.cash, Field<double>(Controller.instance, "cash"));
+        Play("Warehouse.StartTransport", "wait 8");
+        Assert.Equal((lifted - Find<Elevator>().Property.cash) * 1.1, Field<double>(Controller.instance, "cash") - cash, 3);
+    }
+
+    [Fact]
+    public void APrestigePastTheTowersLastFloorStillResetsTheMineAndBuildsNothing()
+    {
+        Start();
+        RestartWithCash(15010, 11);
+        Play("Controller.UnlockMineShaftWithCash", "wait 1");
+        Assert.DoesNotContain("! ", Play("Controller.ResetMine 0", "wait 3"));
+        Assert.Equal("Main", Host.ActiveScene);
+        Assert.Equal(1, Data.mine[0].resetCount);
+        Assert.Empty(Host.FindAll<MineShaft>());
+        Assert.Equal(11, SkillBuilder.instance.Property.currentSkill);
+        Assert.Contains("popup.skillBuilderPopup (inactive)", Play("show Graphic"));
+        Assert.Contains("mineItems[0].state = Here x2", Play("WorldMap.OpenWorldMap", "show WorldMap"));
     }
 
     [Fact]
