@@ -124,6 +124,7 @@ public class Player
         throw new ArgumentException("no component type " + name);
     }
 
+    // The arguments are words, each parsed to its parameter's type; a single parameter takes the whole rest.
     void Call(string target, string argument)
     {
         var dot = target.LastIndexOf('.');
@@ -131,13 +132,16 @@ public class Player
             throw new ArgumentException("unknown step " + target);
         var component = Find(target.Substring(0, dot));
         var name = target.Substring(dot + 1);
+        var words = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         var method = component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .Where(m => m.Name == name && m.GetParameters().Length == (argument.Length > 0 ? 1 : 0))
-            .OrderBy(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string) ? 1 : 0)
+            .Where(m => m.Name == name && (m.GetParameters().Length == words.Length || (m.GetParameters().Length == 1 && words.Length > 1)))
+            .OrderBy(m => m.GetParameters().Length == words.Length ? 0 : 1)
+            .ThenBy(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string) ? 1 : 0)
             .FirstOrDefault();
         if (method == null)
-            throw new ArgumentException("no public method " + target + (argument.Length > 0 ? "(1 argument)" : "()"));
-        var arguments = method.GetParameters().Select(p => Argument(p.ParameterType, argument)).ToArray();
+            throw new ArgumentException("no public method " + target + "(" + words.Length + " arguments)");
+        var parameters = method.GetParameters();
+        var arguments = parameters.Select((p, i) => Argument(p.ParameterType, parameters.Length == 1 ? argument : words[i])).ToArray();
         var result = method.Invoke(component, arguments);
         if (method.ReturnType != typeof(void) && !(result is IEnumerator))
             output.WriteLine("= " + result);
@@ -156,6 +160,7 @@ public class Player
         return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
+    // A GameObject stands for the Button on it or on its first child that holds one.
     void Tap(string reference)
     {
         var dot = reference.IndexOf('.');
@@ -167,20 +172,22 @@ public class Player
             if (index.Length > 1)
                 value = ((IList)value)[int.Parse(index[1])];
         }
-        if (value is Button button)
-        {
-            if (button.interactable)
-                button.onClick.Invoke();
-            else
-                output.WriteLine("(not interactable)");
-        }
+        if (value is GameObject gameObject)
+            value = gameObject.GetComponent<Button>() ?? gameObject.transform.Cast<Transform>()
+                .Select(child => child.GetComponent<Button>()).FirstOrDefault(found => found != null);
+        if (!(value is Button) && !(value is GUIButton))
+            throw new ArgumentException(reference + " is not a button");
+        if (!((Component)value).gameObject.activeInHierarchy)
+            output.WriteLine("(not shown)");
         else if (value is GUIButton guiButton)
             guiButton.Click();
+        else if (((Button)value).interactable)
+            ((Button)value).onClick.Invoke();
         else
-            throw new ArgumentException(reference + " is not a button");
+            output.WriteLine("(not interactable)");
     }
 
-    // Every text reachable from the component's serialized fields, and which GameObject fields are active.
+    // Every text reachable from the component's serialized fields (and in the rows under a Transform field), and which objects are active.
     void Show(Component component)
     {
         output.WriteLine("-- " + component.GetType().Name);
@@ -228,6 +235,18 @@ public class Player
                 break;
             case GameObject gameObject:
                 if (gameObject != null) yield return name + (gameObject.activeSelf ? " (active)" : " (inactive)");
+                break;
+            case Transform transform:
+                for (var i = 0; transform != null && i < transform.childCount; i++)
+                {
+                    var row = transform.GetChild(i);
+                    var texts = row.GetComponentsInChildren<Text>(true).Select(t => t.text)
+                        .Concat(row.GetComponentsInChildren<TextMeshPro>(true).Select(t => t.text)).ToList();
+                    if (texts.Count > 0) yield return name + "[" + i + "] = " + string.Join(" | ", texts);
+                }
+                break;
+            case Component component:
+                if (component != null) yield return name + (component.gameObject.activeSelf ? " (active)" : " (inactive)");
                 break;
             default:
                 var type = value.GetType();

@@ -51,60 +51,108 @@ public static class Scenes
             typeof(Confirm), typeof(Network), typeof(MoreGame), typeof(SCBonus));
         Camera();
         var controller = objects[typeof(Controller)];
+        var graphic = objects[typeof(Graphic)];
         Position(controller, "barrier", new Vector3(0, -2, 0));
         Set(controller, "mineShaftPrefab", MineShaftPrefab(typeof(MineShaft), typeof(Miner)));
         Set(controller, "fenceGroup", Enumerable.Range(1, 5).Select(i => Fence<Fence>(new Vector3(0, -2 - 10 * i, 0))).ToArray());
-        Wire(controller, "unlockButton", "UnlockMineShaftWithCash");
-        var superCashPrice = Child(Child(controller.gameObject, "Super Cash Price"), "unlockSuperCash", typeof(TMPro.TextMeshPro));
+        foreach (var fence in Get<Fence[]>(controller, "fenceGroup"))
+            Wire(fence, "unlockButton", "UnlockWithCash");
+        var superCashPrice = Child(Child(Barrier(controller, "UnlockMineShaftWithCash", "unlockPriceLabel"), "Super Cash Price"), "unlockSuperCash",
+            typeof(TMPro.TextMeshPro));
         Set(controller, "unlockSuperCash", superCashPrice.GetComponent<TMPro.TextMeshPro>());
+        Upgrades(graphic, controller);
+        Collect(graphic, controller);
         Position(objects[typeof(Elevator)], "cabin", Vector3.zero);
         var warehouse = objects[typeof(Warehouse)];
         Position(warehouse, "exploitedPoint", new Vector3(1, 0.5f, 0));
         Position(warehouse, "gatheringPoint", new Vector3(5, 0.5f, 0));
         Set(warehouse, "transporterPrefab", Prefab("Transporter", typeof(Transporter)));
         Set(objects[typeof(_CollectGift)], "item", Prefab("Gift", typeof(_GiftItem)));
-        Managers(objects[typeof(Manager)], typeof(ProfileItem), typeof(OverviewItem));
+        Managers(objects[typeof(Manager)], graphic, typeof(ProfileItem), typeof(OverviewItem));
         var pig = objects[typeof(PigletGift)];
         Set(pig, "pig", Child(pig.gameObject, "Pig", typeof(GUIButton)).GetComponent<GUIButton>());
+        pig.transform.GetChild(0).gameObject.SetActive(false);
         Set(objects[typeof(Inventory)], "itemPrefab", Row(Host.Prefab("InventoryItem"), typeof(Text), typeof(Text), typeof(Text), typeof(Button)));
+        OnClick(objects[typeof(Shop)], "superCashAds.watchAdsButton", Popup(graphic, "shopPopup"), Handler(objects[typeof(Shop)], "WatchAdsToGetSuperCash"));
+        OnClick(objects[typeof(DailyGifts)], "collectButton", Popup(graphic, "dailyGiftPopup"), Handler(objects[typeof(DailyGifts)], "CollectGift"));
         Booths(objects[typeof(Shop)], "superCashBooth", 4);
         Booths(objects[typeof(Shop)], "purchasedBooth", 6);
         Days(objects[typeof(DailyGifts)]);
         Floors(objects[typeof(SkillBuilder)]);
+        OnClick(objects[typeof(SkillBuilder)], "buildButton", Popup(graphic, "skillBuilderPopup"), Handler(objects[typeof(SkillBuilder)], "Build"));
         Set(objects[typeof(SkillBuilder)], "openAnimate",
             Child(objects[typeof(SkillBuilder)].gameObject, "openAnimate", typeof(RectTransform), typeof(Animation)).GetComponent<Animation>());
-        Events(objects[typeof(EventController)]);
+        Events((EventController)objects[typeof(EventController)]);
         Items(objects[typeof(Gacha)], "properties", 9);
-        Items(objects[typeof(WorldMap)], "mineItems", 5);
+        Items(objects[typeof(WorldMap)], "mineItems", 5, Popup(graphic, "worldMap"));
         Items(objects[typeof(Collectible)], "skinItems", 3);
-        Items(objects[typeof(DailyMission)], "missionElement", 3);
+        var dailyMission = (DailyMission)objects[typeof(DailyMission)];
+        Items(dailyMission, "missionElement", 3, Popup(graphic, "dailyMissionPopup"));
+        for (var i = 0; i < 3; i++)
+        {
+            var index = i;
+            Get<DailyMission.MissionElement[]>(dailyMission, "missionElement")[i].startButton.onClick.AddListener(() => dailyMission.StartMission(index));
+        }
         Finish(objects.Values.Concat(Get<Fence[]>(controller, "fenceGroup")));
         Get<GameObject>(objects[typeof(WorldMap)], "prestigePopup").SetActive(false);
         Set(objects[typeof(EventController)], "worldMap", Get(objects[typeof(Graphic)], "popup.worldMap"));
         Effects(objects[typeof(Graphic)]);
         Steps(objects[typeof(Graphic)]);
         Get<GameObject>(objects[typeof(DailyMission)], "dailyMissionButton").SetActive(false);
-        Managed(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(DailyGifts)], objects[typeof(Gacha)], objects[typeof(EventController)],
-            objects[typeof(Confirm)]);
+        Managed(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(Gacha)], objects[typeof(EventController)], objects[typeof(Confirm)]);
     }
 
-    // The manager, shop, daily gift and chest popups' OnClick entries and closed dialogs, as the scene file holds them.
-    static void Managed(Component manager, Component shop, Component dailyGifts, Component gacha, Component events, Component confirm)
+    // The manager, shop and chest popups' closed dialogs and panels, as the scene file holds them.
+    static void Managed(Component manager, Component shop, Component gacha, Component events, Component confirm)
     {
-        Get<Button>(manager, "hireButton").onClick.AddListener(() => ((Manager)manager).HireManager(false));
-        Click(shop, "superCashAds.watchAdsButton", "WatchAdsToGetSuperCash");
-        Click(dailyGifts, "collectButton", "CollectGift");
         Set(gacha, "eventReward", Get(events, "rewardPopup"));
         foreach (var (owner, field) in new[] { (manager, "overlay"), (manager, "confirmPopup"), (shop, "chestInfoPopup"),
-            (shop, "chestInfoOverlay"), (gacha, "eventReward"), (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup"),
-            (events, "overlay"), (events, "eventPopup"), (events, "eventPackPopup"), (events, "loadingFake.screen") })
+            (shop, "chestInfoOverlay"), (shop, "superCashAds.available"), (shop, "superCashAds.unavailable"), (gacha, "eventReward"),
+            (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup"), (events, "overlay"), (events, "eventPopup"),
+            (events, "eventPackPopup"), (events, "loadingFake.screen") })
             Get<GameObject>(owner, field).SetActive(false);
     }
 
-    static void Click(Component component, string button, string method)
+    // A popup of the scene's graphic, made before the scene fill so that what stands in it is built inside it (and hidden while it is closed).
+    static GameObject Popup(Component graphic, string name)
     {
-        Get<Button>(component, button).onClick.AddPersistentListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(
-            typeof(UnityEngine.Events.UnityAction), component, method));
+        var popup = (GameObject)Get(graphic, "popup." + name) ?? Child(graphic.gameObject, name);
+        Set(graphic, "popup." + name, popup);
+        return popup;
+    }
+
+    // A button inside a popup (a GameObject field holds the button's object), with what the inspector's OnClick entry would call.
+    static void OnClick(object owner, string path, GameObject popup, UnityEngine.Events.UnityAction call)
+    {
+        var button = Child(popup, path, typeof(Button)).GetComponent<Button>();
+        var dot = path.LastIndexOf('.');
+        var holder = dot < 0 ? owner : Get(owner, path.Substring(0, dot));
+        Set(owner, path, holder.GetType().GetField(path.Substring(dot + 1), All).FieldType == typeof(GameObject) ? button.gameObject : button);
+        button.onClick.AddListener(call);
+    }
+
+    static UnityEngine.Events.UnityAction Handler(Component component, string method)
+    {
+        return (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), component, method);
+    }
+
+    // The three upgrade popups' upgrade buttons.
+    static void Upgrades(Component graphic, Component mine)
+    {
+        foreach (var part in new[] { "MineShaft", "Elevator", "Warehouse" })
+        {
+            var popup = char.ToLower(part[0]) + part.Substring(1) + "Popup";
+            OnClick(graphic, popup + ".upgradeButton", Popup(graphic, popup), Handler(mine, "Upgrade" + part));
+        }
+    }
+
+    // The offline cash popup's claim (after the ad, shown by the game) and double buttons.
+    static void Collect(Component graphic, Component mine)
+    {
+        var popup = Popup(graphic, "collectPopup");
+        OnClick(graphic, "collectPopup.claimButton", popup, Handler(mine, "CollectIdleCash"));
+        OnClick(graphic, "collectPopup.doubleButton", popup, Handler(mine, "DoubleIdleCashReward"));
+        Get<GameObject>(graphic, "collectPopup.claimButton").SetActive(false);
     }
 
     // A row of children, one component each (null: a plain object).
@@ -150,21 +198,25 @@ public static class Scenes
     }
 
     // The event popup's missions and rewards, laid out as EventController reads them.
-    static void Events(Component events)
+    static void Events(EventController events)
     {
         var holder = events.gameObject;
         Set(events, "remainingTime", new[] { Child(holder, "Remaining Time", typeof(Text)).GetComponent<Text>() });
         Set(events, "eventPack", new[] { Child(holder, "Event Pack") });
+        Set(events, "eventPopup", Child(holder, "eventPopup"));
+        Set(events, "rewardPopup", Child(holder, "rewardPopup"));
         Set(events, "eventItems", Enumerable.Range(0, 3).Select(i =>
         {
-            var item = Row(Child(holder, "Event " + i), null, null, null, typeof(Button));
+            var item = Row(Child(Get<GameObject>(events, "eventPopup"), "Event " + i), null, null, null, typeof(Button));
+            item.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => events.SelectEventMine(i));
             Child(item.transform.GetChild(0).gameObject, "On Going");
             Row(Child(item.transform.GetChild(2).gameObject, "Points"), typeof(Text));
             return item;
         }).ToArray());
         Set(events, "rewardItems", Enumerable.Range(0, 5).Select(i =>
         {
-            var item = Row(Child(holder, "Reward " + i), null, typeof(Button), null, null);
+            var item = Row(Child(Get<GameObject>(events, "rewardPopup"), "Reward " + i), null, typeof(Button), null, null);
+            item.transform.GetChild(1).GetComponent<Button>().onClick.AddListener(() => events.ClaimReward(i));
             Row(item.transform.GetChild(0).gameObject, typeof(Text));
             item.transform.GetChild(2).gameObject.SetActive(false);
             Row(Row(item.transform.GetChild(3).gameObject, typeof(Image)).transform.GetChild(0).gameObject, typeof(Text));
@@ -173,12 +225,12 @@ public static class Scenes
     }
 
     // An array of blank UI elements (GameObjects, components, or structs of them).
-    static void Items(Component owner, string field, int count)
+    static void Items(Component owner, string field, int count, GameObject parent = null)
     {
         var info = owner.GetType().GetField(field, All);
         var items = Array.CreateInstance(info.FieldType.GetElementType(), count);
         for (var i = 0; i < count; i++)
-            items.SetValue(Blank(items.GetType().GetElementType(), field + " " + i, owner.gameObject), i);
+            items.SetValue(Blank(items.GetType().GetElementType(), field + " " + i, parent ?? owner.gameObject), i);
         info.SetValue(owner, items);
     }
 
@@ -214,6 +266,7 @@ public static class Scenes
             typeof(_Elevator), typeof(_Warehouse), typeof(_Boost), typeof(Notify));
         Camera();
         var controller = objects[typeof(_Controller)];
+        var graphic = objects[typeof(_Graphic)];
         Position(controller, "barrier", new Vector3(0, -2, 0));
         Set(controller, "barrierGroup", new[] { Child(controller.gameObject, "Barrier 10"), Child(controller.gameObject, "Barrier 15") });
         Set(controller, "mineShaftPrefab", MineShaftPrefab(typeof(_MineShaft), typeof(_Miner)));
@@ -221,10 +274,13 @@ public static class Scenes
         Position(objects[typeof(_Warehouse)], "exploitedPoint", new Vector3(1, 0.5f, 0));
         Position(objects[typeof(_Warehouse)], "gatheringPoint", new Vector3(5, 0.5f, 0));
         Set(objects[typeof(_Warehouse)], "boxPrefab", Prefab("Box", typeof(_Box)));
-        Managers(objects[typeof(_Manager)], typeof(_ProfileItem), typeof(_OverviewItem));
-        Wire(controller, "unlockButton", "UnlockMineShaft");
+        Managers(objects[typeof(_Manager)], graphic, typeof(_ProfileItem), typeof(_OverviewItem));
+        Barrier(controller, "UnlockMineShaft", "unlockPriceText");
+        Upgrades(graphic, controller);
+        OnClick(graphic, "completePopup.rewardButton", Popup(graphic, "completePopup"), Handler(controller, "DoubleReward"));
         Finish(objects.Values);
-        Steps(objects[typeof(_Graphic)]);
+        Steps(graphic);
+        Closed(objects[typeof(_Manager)], "overlay", "confirmPopup");
     }
 
     static void BuildEvents()
@@ -233,6 +289,7 @@ public static class Scenes
             typeof(_EventManager), typeof(_EventElevator), typeof(_EventWarehouse), typeof(_CollectGift), typeof(_Recollect), typeof(Notify));
         Camera();
         var events = objects[typeof(_Events)];
+        var graphic = objects[typeof(_EventGraphic)];
         Position(events, "barrier", new Vector3(0, -3, 0));
         Set(events, "barrierGroup", new[] { Child(events.gameObject, "Barrier 10"), Child(events.gameObject, "Barrier 15") });
         Set(events, "mineShaftPrefab", MineShaftPrefab(typeof(_EventMineShaft), typeof(_EventMiner)));
@@ -244,10 +301,13 @@ public static class Scenes
         Position(warehouse, "exploitedPoint", new Vector3(-3, 3, 0));
         Set(warehouse, "transporterPrefab", Prefab("Transporter"));
         Set(objects[typeof(_CollectGift)], "item", Prefab("Gift", typeof(_GiftItem)));
-        Managers(objects[typeof(_EventManager)], typeof(_EventProfileItem), typeof(_EventOverviewItem));
-        Wire(events, "unlockButton", "UnlockMineShaft");
+        Managers(objects[typeof(_EventManager)], graphic, typeof(_EventProfileItem), typeof(_EventOverviewItem));
+        Barrier(events, "UnlockMineShaft", "unlockPriceText");
+        Upgrades(graphic, events);
+        Collect(graphic, events);
         Finish(objects.Values.Concat(Get<_EventFence[]>(events, "fenceGroup")));
-        Steps(objects[typeof(_EventGraphic)]);
+        Steps(graphic);
+        Closed(objects[typeof(_EventManager)], "overlay", "confirmPopup");
     }
 
     static T Fence<T>(Vector3 position) where T : Component
@@ -255,6 +315,16 @@ public static class Scenes
         var fence = Add<T>(new GameObject(typeof(T).Name));
         fence.transform.position = position;
         return fence;
+    }
+
+    // The unlock button and its price stand on the barrier, so that a closed fence or the last floor hides them.
+    static GameObject Barrier(Component mine, string method, string priceLabel)
+    {
+        var barrier = Get<Transform>(mine, "barrier").gameObject;
+        Set(mine, "unlockButton", Child(barrier, "unlockButton", typeof(GUIButton)).GetComponent<GUIButton>());
+        Set(mine, priceLabel, Child(barrier, priceLabel, typeof(TMPro.TextMeshPro)).GetComponent<TMPro.TextMeshPro>());
+        Wire(mine, "unlockButton", method);
+        return barrier;
     }
 
     // What the inspector's OnClick entry would call.
@@ -303,10 +373,15 @@ public static class Scenes
         return prefab;
     }
 
-    static void Managers(Component manager, Type profileItem, Type overviewItem)
+    // The manager's prefabs, its hire button in the manager popup, and the overview's rows and button in the overview popup.
+    static void Managers(Component manager, Component graphic, Type profileItem, Type overviewItem)
     {
         Set(manager, "profileItem", Prefab("ProfileItem", typeof(RectTransform), profileItem));
         Set(manager, "overviewItem", Prefab("OverviewItem", typeof(RectTransform), overviewItem));
+        var overview = Popup(graphic, "overviewPopup");
+        Set(manager, "overviewContent", Child(overview, "overviewContent", typeof(RectTransform)).GetComponent<RectTransform>());
+        OnClick(manager, "activeButton", overview, Handler(manager, "ActiveAllManager"));
+        OnClick(manager, "hireButton", Popup(graphic, "managerPopup"), () => manager.GetType().GetMethod("HireManager").Invoke(manager, new object[] { false }));
     }
 
     // What the scene file holds beyond the scene fill: own buttons, manager spots, boost auras (off), level arrows; then the fill,
@@ -431,9 +506,9 @@ public static class Scenes
     }
 
     // A popup starts closed, as the scene file holds it.
-    static void Closed(object popups)
+    static void Closed(object popups, params string[] names)
     {
-        foreach (var field in popups.GetType().GetFields(All).Where(f => f.FieldType == typeof(GameObject)))
+        foreach (var field in popups.GetType().GetFields(All).Where(f => f.FieldType == typeof(GameObject) && (names.Length == 0 || names.Contains(f.Name))))
             ((GameObject)field.GetValue(popups)).SetActive(false);
     }
 }

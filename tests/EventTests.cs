@@ -14,14 +14,14 @@ public class EventTests : GameTest
     static _Database.Data Kept => Host.FindAll<_Events>().Count > 0 ? Field<_Database.Data>(Find<_Events>(), "data") : _Database.instance.GetData;
     static int Points => Kept.eventPoints;
 
-    void Enter() => Play("EventController.EventPopupDisplay", "EventController.SelectEventMine 0", "wait 6");
-    void Hire(string who) => Play("tap " + who + ".managerButton", "_EventManager.HireManager false", "_EventManager.CloseManagerPopup");
+    void Enter() => Play("EventController.EventPopupDisplay", "tap EventController.eventItems[0]", "wait 6");
+    void Hire(string who) => Play("tap " + who + ".managerButton", "tap _EventManager.hireButton", "_EventManager.CloseManagerPopup");
 
     void MaxLevel(int shaft)
     {
         Play("tap _EventMineShaft#" + shaft + ".levelButton");
         for (var i = 0; i < 60 && Find<_EventMineShaft>(shaft).Property.level < 5; i++)
-            Play("_Events.UpgradeMineShaft", "wait 1");
+            Play("tap _EventGraphic.mineShaftPopup.upgradeButton", "wait 1");
         Play("_Events.CloseMineShaftPopup");
     }
 
@@ -32,17 +32,17 @@ public class EventTests : GameTest
         Assert.Contains("remainingTime[0] = Time left: <color=#FFEE00FF>", Play("EventController.EventPopupDisplay", "show EventController"));
         Assert.True(Select(0).interactable);
         Assert.False(Select(1).interactable);
-        Assert.Contains("[scene Events]", Play("EventController.SelectEventMine 0", "wait 6"));
+        Assert.Contains("[scene Events]", Play("tap EventController.eventItems[0]", "wait 6"));
 
-        Play("_Events.UnlockMineShaft");
+        Play("tap _Events.unlockButton");
         Hire("_EventMineShaft#1");
         Hire("_EventElevator");
         Hire("_EventWarehouse");
-        Play("wait 20", "_Events.UnlockMineShaft");
+        Play("wait 20", "tap _Events.unlockButton");
         Hire("_EventMineShaft#2");
         MaxLevel(1);
         Assert.Contains("condition = 1/3", Play("show _EventGraphic"));
-        Play("tap _EventFence#1.unlockButton", "wait 11", "_Events.UnlockMineShaft");
+        Play("wait 11", "tap _EventFence#1.unlockButton", "wait 11", "tap _Events.unlockButton");
         Hire("_EventMineShaft#3");
         MaxLevel(2);
         MaxLevel(3);
@@ -54,7 +54,7 @@ public class EventTests : GameTest
 
         Assert.Contains("[scene Main]", Play("_Events.Claim", "wait 2"));
         Assert.Contains("rewardPoints = " + Points, Play("EventController.RewardPopupDisplay", "show EventController"));
-        Assert.Contains("[notify] Claim reward successfully", Play("EventController.ClaimReward 0", "EventController.ClaimReward 1"));
+        Assert.Contains("[notify] Claim reward successfully", Play("tap EventController.rewardItems[0]", "tap EventController.rewardItems[1]"));
         var boost = Inventory.instance.Items.Single(item => item.itemTYPE == ItemTYPE.BoostIncome);
         Assert.Equal((1, 2, 3600), (boost.itemCount, boost.boostEffective, boost.boostDuration));
         Assert.Equal(20, Controller.instance.GetSuperCash);
@@ -75,8 +75,8 @@ public class EventTests : GameTest
         Assert.Contains("Time left: <color=#FFEE00FF>1h 1m</color>", Play("wait 60", "show EventController"));
 
         Set(DateTime.Now.AddSeconds(-5));
-        Play("pause", "resume", "EventController.EventPopupDisplay");
-        Assert.False(Select(0).interactable);
+        Assert.Contains("(not interactable)", Play("pause", "resume", "EventController.EventPopupDisplay", "tap EventController.eventItems[0]", "wait 6"));
+        Assert.Equal("Main", Host.ActiveScene);
     }
 
     static void Set(DateTime end) =>
@@ -92,10 +92,12 @@ public class EventTests : GameTest
         _Database.instance.SetData(data);
         Play("EventController.RewardPopupDisplay");
         Assert.Equal(new[] { true, true, false, false, false }, Enumerable.Range(0, 5).Select(i => ButtonAt(Reward(i), 1).interactable));
+        Assert.Contains("(not interactable)", Play("tap EventController.rewardItems[2]"));
+        Assert.Empty(Manager.instance.Cards);
 
         data.eventPoints = 150;
         _Database.instance.SetData(data);
-        Play("EventController.RewardPopupDisplay", "EventController.ClaimReward 2", "EventController.RewardPopupDisplay");
+        Play("EventController.RewardPopupDisplay", "tap EventController.rewardItems[2]", "EventController.RewardPopupDisplay");
         Assert.True(ButtonAt(Reward(1), 1).interactable);
         Assert.False(ButtonAt(Reward(2), 1).gameObject.activeSelf);
         Assert.True(Reward(2).transform.GetChild(2).gameObject.activeSelf);

@@ -56,7 +56,7 @@ public class MainMineTests : GameTest
     void OpenShafts(int count)
     {
         for (var i = 0; i < count; i++)
-            Play("Controller.UnlockMineShaftWithCash");
+            Play("tap Controller.unlockButton");
     }
 
     [Fact]
@@ -98,9 +98,9 @@ public class MainMineTests : GameTest
         Start();
         Play("Controller.UnlockMineShaftWithCash", "Controller.SetCash 985", "tap MineShaft.levelButton");
         Assert.Contains("mineShaftPopup.upgradePrice = 11", Screen());
-        Play("Controller.SetUpgradeMineShaftStep 1", "Controller.UpgradeMineShaft", "Controller.CloseMineShaftPopup",
-            "tap Elevator.levelButton", "Controller.SetUpgradeElevatorStep 10", "Controller.UpgradeElevator", "Controller.CloseElevatorPopup",
-            "tap Warehouse.levelButton", "Controller.SetUpgradeWarehouseStep 10", "Controller.UpgradeWarehouse");
+        Play("Controller.SetUpgradeMineShaftStep 1", "tap Graphic.mineShaftPopup.upgradeButton", "Controller.CloseMineShaftPopup",
+            "tap Elevator.levelButton", "Controller.SetUpgradeElevatorStep 10", "tap Graphic.elevatorPopup.upgradeButton", "Controller.CloseElevatorPopup",
+            "tap Warehouse.levelButton", "Controller.SetUpgradeWarehouseStep 10", "tap Graphic.warehousePopup.upgradeButton");
         var seen = Screen();
 
         Assert.Equal(1000 - 11 - 351 - 351, Cash);
@@ -133,7 +133,9 @@ public class MainMineTests : GameTest
         Start();
         Play("Controller.SetCash 200000");
         OpenShafts(5);
-        Shows(Play("show Fence#1", "Fence#1.UnlockWithCash", "show Fence#1"), "cashPriceLabel = 31.25K", "superCashPriceLabel = 5", "processGroup (active)", "timerLabel = 30s");
+        Assert.Contains("(not shown)", Play("tap Controller.unlockButton"));
+        Assert.Equal(5, Host.FindAll<MineShaft>().Count);
+        Shows(Play("show Fence#1", "tap Fence#1.unlockButton", "show Fence#1"), "cashPriceLabel = 31.25K", "superCashPriceLabel = 5", "processGroup (active)", "timerLabel = 30s");
         Assert.Equal(200025 - 7810 - 31250, Cash);
 
         Play("wait 31");
@@ -189,8 +191,8 @@ public class MainMineTests : GameTest
         ResumeAfter(36000);
         Shows(Screen(), "collectPopup.offlineCash = 14.4K", "collectPopup.offlineTime = 2h 0m");
 
-        Assert.Contains("collectPopup.offlineCash = 28.8K", Play("Controller.DoubleIdleCashReward", "show Graphic"));
-        Assert.InRange(Gain("Controller.CollectIdleCash", "wait 3"), 28800, 28860);
+        Assert.Contains("collectPopup.offlineCash = 28.8K", Play("tap Graphic.collectPopup.doubleButton", "show Graphic"));
+        Assert.InRange(Gain("tap Graphic.collectPopup.claimButton", "wait 3"), 28800, 28860);
         Assert.Contains("popup.recollectPopup (inactive)", Screen());
     }
 

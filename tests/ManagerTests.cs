@@ -50,9 +50,10 @@ public class ManagerTests : GameTest
         Assert.DoesNotContain(first, Manager.instance.Profiles);
         Assert.Contains("confirmPopup (inactive)", Play("show Manager"));
 
-        Play("Manager.CloseManagerPopup", "Manager.OverviewDisplay");
+        Play("Manager.CloseManagerPopup", "Manager.OverviewDisplay", "Manager.CloseOverview", "Manager.OverviewDisplay");
+        Assert.Equal(3, Host.FindAll<OverviewItem>().Count);
         Assert.Contains("title = Mine Shaft Level 1", Play("show OverviewItem#3"));
-        Play("Manager.ActiveAllManager");
+        Play("tap Manager.activeButton");
         Assert.All(new[] { shaft.Profiles, Elevator.instance.Profiles, Warehouse.instance.Profiles },
             p => Assert.True(p.maintainRemaining > 0 || p.cooldownRemaining > 0));
     }

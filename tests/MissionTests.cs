@@ -25,16 +25,16 @@ public class MissionTests : GameTest
     // The beginner mission as a player plays it: five shafts with managers, each to the max level by the max step.
     string PlayBeginnerMission()
     {
-        var seen = Play("tap _Elevator.managerButton", "_Manager.HireManager False", "_Manager.CloseManagerPopup",
-            "tap _Warehouse.managerButton", "_Manager.HireManager False", "_Manager.CloseManagerPopup");
+        var seen = Play("tap _Elevator.managerButton", "tap _Manager.hireButton", "_Manager.CloseManagerPopup",
+            "tap _Warehouse.managerButton", "tap _Manager.hireButton", "_Manager.CloseManagerPopup");
         for (var k = 1; k <= 5; k++)
         {
             for (var i = 0; i < 20 && Host.FindAll<_MineShaft>().Count < k; i++)
-                seen += Play("_Controller.UnlockMineShaft", "wait 5");
-            seen += Play($"tap _MineShaft#{k}.managerButton", "_Manager.HireManager False", "_Manager.CloseManagerPopup",
+                seen += Play("tap _Controller.unlockButton", "wait 5");
+            seen += Play($"tap _MineShaft#{k}.managerButton", "tap _Manager.hireButton", "_Manager.CloseManagerPopup",
                 $"tap _MineShaft#{k}.levelButton", "_Controller.SetUpgradeMineShaftStep 0");
             for (var i = 0; i < 30 && Find<_MineShaft>(k).Property.level < 10; i++)
-                seen += Play("wait 5", "_Controller.UpgradeMineShaft");
+                seen += Play("wait 5", "tap _Graphic.mineShaftPopup.upgradeButton");
             if (k < 5)
                 seen += Play("_Controller.CloseMineShaftPopup");
         }
@@ -60,9 +60,10 @@ public class MissionTests : GameTest
         Assert.Contains("dailyMissionButton (active)", popup);
         Assert.Contains("descriptionLabel = Today number of daily mission : 1/1", popup);
         Assert.Contains("missionElement[0].bonusCash = " + Utilities.ConvertCash(idle * 600), popup);
-        Assert.Contains("[scene Splash]\n[scene Mission]", Play("DailyMission.StartMission 0", "wait 2").Replace("\r", ""));
+        Assert.Contains("[scene Splash]\n[scene Mission]", Play("tap DailyMission.missionElement[0].startButton", "wait 2").Replace("\r", ""));
         var before = Database.instance.GetData;
         Assert.Contains("mainScreen.condition = 0/5", Play("show _Graphic"));
+        Assert.Contains("(not shown)", Play("tap _Graphic.completePopup.rewardButton"));
 
         var seen = PlayBeginnerMission() + Play("show _Graphic");
         Assert.DoesNotContain("!", seen);
@@ -73,10 +74,10 @@ public class MissionTests : GameTest
         Assert.Contains(Array.Find(seen.Split('\n'), l => l.StartsWith("mainScreen.cash")), cash);
 
         GalriTraUtils.AdsLoaded = false;
-        Assert.Contains("[notify] No video rewarded.", Play("_Controller.DoubleReward"));
+        Assert.Contains("[notify] No video rewarded.", Play("tap _Graphic.completePopup.rewardButton"));
         Assert.Equal(before.cash + idle * 600, Database.instance.GetData.cash);
         GalriTraUtils.AdsLoaded = true;
-        var doubled = Play("_Controller.DoubleReward", "show _Graphic");
+        var doubled = Play("tap _Graphic.completePopup.rewardButton", "show _Graphic");
         Assert.Contains("completePopup.superCashLabel = 10", doubled);
         Assert.Contains("completePopup.rewardButton (inactive)", doubled);
         Assert.Equal(before.cash + 2 * idle * 600, Database.instance.GetData.cash);
@@ -88,7 +89,8 @@ public class MissionTests : GameTest
         var again = Play("DailyMission.OpenDailyMissionPopup", "show DailyMission");
         Assert.Contains("descriptionLabel = Today number of daily mission : 0/1", again);
         Assert.Contains("missiontComplete (active)", again);
-        Assert.False(Field<DailyMission.MissionElement[]>(Find<DailyMission>(), "missionElement")[0].startButton.interactable);
+        Assert.Contains("(not interactable)", Play("tap DailyMission.missionElement[0].startButton", "wait 2"));
+        Assert.Equal("Main", Host.ActiveScene);
     }
 
     [Fact]

@@ -67,7 +67,8 @@ public class WorldMapTests : GameTest
         Assert.True(Field<Button>(builder, "buildButton").interactable);
         Assert.Contains("closeButton (inactive)", Play("show SkillBuilder"));
 
-        var built = Play("SkillBuilder.Build", "wait 2", "show SkillBuilder");
+        var built = Play("tap SkillBuilder.buildButton", "wait 2", "show SkillBuilder", "tap SkillBuilder.buildButton");
+        Assert.Contains("(not interactable)", built);
         Assert.Contains("prestigeLabel = 1/11", built);
         Assert.Contains("closeButton (active)", built);
         var floor = Field<GameObject[]>(builder, "floors")[0];
