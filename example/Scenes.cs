@@ -106,7 +106,8 @@ public static class Scenes
     static void Managed(Component manager, Component shop, Component gacha, Component events, Component confirm)
     {
         Set(gacha, "eventReward", Get(events, "rewardPopup"));
-        foreach (var (owner, field) in new[] { (manager, "overlay"), (manager, "confirmPopup"), (shop, "chestInfoPopup"),
+        Closed(manager, "overlay", "confirmPopup");
+        foreach (var (owner, field) in new[] { (shop, "chestInfoPopup"),
             (shop, "chestInfoOverlay"), (shop, "superCashAds.available"), (shop, "superCashAds.unavailable"), (gacha, "eventReward"),
             (gacha, "closeButton"), (gacha, "shineEffect"), (confirm, "confirmPopup"), (events, "overlay"), (events, "eventPopup"),
             (events, "eventPackPopup"), (events, "loadingFake.screen") })
@@ -116,7 +117,7 @@ public static class Scenes
     // A popup of the scene's graphic, made before the scene fill so that what stands in it is built inside it (and hidden while it is closed).
     static GameObject Popup(Component graphic, string name)
     {
-        var popup = (GameObject)Get(graphic, "popup." + name) ?? Child(graphic.gameObject, name);
+        var popup = Child(graphic.gameObject, name);
         Set(graphic, "popup." + name, popup);
         return popup;
     }
