@@ -433,8 +433,8 @@ public class Controller : MonoBehaviour
 
     private void UpdateOfflineCash()
     {
-        var lastLogin = Utilities.GetOfflineTime(data.mine[data.targetMine].offline);
-        lastLogin = Mathf.Clamp(lastLogin, 0, setting.configuration.maxStorageTime);
+        var away = Utilities.GetOfflineTime(data.mine[data.targetMine].offline);
+        var lastLogin = Mathf.Clamp(away, 0, setting.configuration.maxStorageTime);
         lastOfflineDuration = lastLogin;
 
         if (lastLogin == 0 || lastLogin < setting.configuration.minStorageTime)
@@ -454,14 +454,15 @@ public class Controller : MonoBehaviour
         var boost = 0;
         itemBoost = data.mine[data.targetMine].itemBoost;
         for (var i = 0; i < itemBoost.Count; i++)
-            boost += itemBoost[i].boostEffective;
+            if (itemBoost[i].boostRemaining > away)
+                boost += itemBoost[i].boostEffective;
 
         if (boost == 0)
             boost = 1;
 
         boost *= data.foreverBoost != 0 ? data.foreverBoost : 1;
 
-        if (data.mine[data.targetMine].adsBoostRemaining > 0)
+        if (data.mine[data.targetMine].adsBoostRemaining > away)
             boost *= setting.boost.effective;
 
         offlineCash = idleCash * lastLogin * boost * data.idleCashBoost;

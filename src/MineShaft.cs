@@ -300,7 +300,7 @@ public class MineShaft : MonoBehaviour
 
         mineShaftBoost.Refresh();
 
-        if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed || profile.skill == Skill.WalkingSpeedAndMiningSpeed)
+        if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed || profile.skill == Skill.WalkingSpeedAndMiningSpeed || profile.skill == Skill.UpgradeCost)
             Controller.instance.CheckUpdateMineShaft();
 
         else if (profile.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts)
@@ -431,6 +431,7 @@ public class MineShaft : MonoBehaviour
 
     public void ManagerUnassign()
     {
+        bool boosting = profile.maintainRemaining > 0;
         boostAura.SetActive(false);
 
         if (managerCooldown != null)
@@ -454,10 +455,10 @@ public class MineShaft : MonoBehaviour
 
         mineShaftBoost.Refresh();
 
-        if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed || profile.skill == Skill.WalkingSpeedAndMiningSpeed)
+        if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed || profile.skill == Skill.WalkingSpeedAndMiningSpeed || profile.skill == Skill.UpgradeCost)
             Controller.instance.CheckUpdateMineShaft();
 
-        else if (profile.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts)
+        else if (boosting && profile.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts)
         {
             if (properties.floor + 1 <= Controller.instance.MineShafts.Count - 1)
                 Controller.instance.MineShafts[properties.floor + 1].BonusTotalExtraction(-profile.effective);

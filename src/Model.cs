@@ -101,7 +101,7 @@ public class Model : MonoBehaviour {
         random = UnityEngine.Random.Range(0, maxWeight);
 
         for (int i = 0; i < setting.recruiment.experienceRate.Length; i++) {
-            if (random <= setting.recruiment.experienceRate[i].rate) {
+            if (random < setting.recruiment.experienceRate[i].rate) {
                 cacheProfile.experience = setting.recruiment.experienceRate[i].experience;
                 break;
             }
@@ -120,7 +120,7 @@ public class Model : MonoBehaviour {
             random = UnityEngine.Random.Range(0, maxWeight);
 
             for (int i = 0; i < setting.recruiment.skillRate.Length; i++) {
-                if (random <= setting.recruiment.skillRate[i].rate) {
+                if (random < setting.recruiment.skillRate[i].rate) {
                     cacheProfile.skill = setting.recruiment.skillRate[i].skill;
                     break;
                 }
@@ -232,6 +232,8 @@ public class Model : MonoBehaviour {
         if (level < nextBoostAtLevel[0].level) {
             return lastLevel;
         }
+
+        lastLevel = nextBoostAtLevel[nextBoostAtLevel.Length - 1].level;
 
         for (int i = 0; i < nextBoostAtLevel.Length; i++) {
             if (level < nextBoostAtLevel[i].level) {

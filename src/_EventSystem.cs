@@ -207,7 +207,7 @@ public class _EventSystem : MonoBehaviour
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
         {
-            if (random <= configuration.experienceRate[i].rate)
+            if (random < configuration.experienceRate[i].rate)
             {
                 cacheProfile.experience = configuration.experienceRate[i].experience;
                 break;
@@ -227,7 +227,7 @@ public class _EventSystem : MonoBehaviour
 
             for (int i = 0; i < configuration.skillRate.Length; i++)
             {
-                if (random <= configuration.skillRate[i].rate)
+                if (random < configuration.skillRate[i].rate)
                 {
                     cacheProfile.skill = configuration.skillRate[i].skill;
                     break;

@@ -118,6 +118,7 @@ public class MainMineTests : GameTest
         HireManagers();
         Assert.Contains("mainScreen.idleCash = 2/s", Screen());
 
+        Play("Boost.AddAdsBoost");
         ComeBackAfter(600);
         Shows(Screen(), "popup.collectPopup (active)", "collectPopup.offlineCash = 1.2K", "collectPopup.offlineTime = 10m");
 
@@ -207,6 +208,8 @@ public class MainMineTests : GameTest
         Assert.Equal((10, 9), (model.GetMaxUpgradeLevel(351, 0, 1, Position.Elevator, 0), model.GetMaxUpgradeLevel(350, 0, 1, Position.Elevator, 0)));
         Assert.Equal((2, 5, 0), (model.GetSuperCashBonus(11, 1, Position.MineShaft), model.GetSuperCashBonus(25, 9, Position.Warehouse),
             model.GetSuperCashBonus(24, 10, Position.Elevator)));
+        Assert.Equal((0, 10, 800), (model.GetLastBoostAtLevel(9, Position.MineShaft), model.GetLastBoostAtLevel(24, Position.Elevator),
+            model.GetLastBoostAtLevel(900, Position.Warehouse)));
         Assert.Equal((5, 52, 100), (model.GetMineShaftPriceWithSuperCash(1, 2), model.GetMineShaftPriceWithSuperCash(4, 2),
             model.GetMineShaftPriceWithSuperCash(5, 2)));
 
