@@ -114,7 +114,7 @@ public class _ProfileItem : MonoBehaviour
             }
         }
 
-        skillIcon.sprite = profile.cooldownRemaining == 0 && profile.maintainRemaining == 0 ? _Manager.instance.GetSkillSprite(profile.skill, false) : _Manager.instance.GetSkillSprite(profile.skill, true);
+        skillIcon.sprite = profile.cooldownRemaining == 0 && profile.maintainRemaining == 0 ? _Manager.instance.GetSkillSprite(profile.skill, true) : _Manager.instance.GetSkillSprite(profile.skill, false);
 
         skillIcon.SetNativeSize();
 

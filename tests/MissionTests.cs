@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class MissionTests : GameTest
@@ -70,6 +72,13 @@ public class MissionTests : GameTest
         Assert.Contains("mainScreen.condition = 5/5", seen);
         Assert.Contains("popup.completePopup (active)", seen);
         Assert.Contains("completePopup.superCashLabel = 5", seen);
+        // With the skill sprites the inspector holds, the elevator's manager, never boosted, shows its skill ready.
+        typeof(_Manager).GetField("skillSprite", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_Manager.instance,
+            Enum.GetValues<Skill>().Select(s => new _Manager.SkillSprite { skill = s, enabled = new Sprite(), disable = new Sprite() }).ToArray());
+        Play("tap _Elevator.managerButton");
+        var item = Host.FindAll<_ProfileItem>().Single(i => i.gameObject.activeSelf);
+        Assert.Same(_Manager.instance.GetSkillSprite(Find<_Elevator>().Profiles.skill, true), Field<Image>(item, "skillIcon").sprite);
+        Play("_Manager.CloseManagerPopup");
         var cash = Play("wait 5", "show _Graphic").Split('\n');
         Assert.Contains(Array.Find(seen.Split('\n'), l => l.StartsWith("mainScreen.cash")), cash);
 
