@@ -463,7 +463,6 @@ public class Manager : MonoBehaviour
     {
         targetSell = profile;
         targetItem = profileItem;
-        confirm.duration.text = "Duration: " + Utilities.ConvertTime(targetSell.maintain);
         switch (profile.experience)
         {
             case Experience.Expert:
@@ -485,6 +484,7 @@ public class Manager : MonoBehaviour
                 confirm.experience.color = confirm.executiveExperienceLabel;
                 break;
         }
+        confirm.duration.text = "Duration: " + Utilities.ConvertTime(targetSell.maintain);
         switch (targetSell.skill)
         {
             case Skill.UpgradeCost:
