@@ -46,6 +46,8 @@ public class SkillBuilder : MonoBehaviour
     private WaitForSeconds waitForSeconds;
     private RectTransform worldRectTransform;
     private bool openPrestigeTower;
+    private Coroutine shake;
+    private Vector3 shakeCenter;
 
     public enum SkillTYPE
     {
@@ -263,20 +265,22 @@ public class SkillBuilder : MonoBehaviour
 
     public void ScrollViewShake()
     {
-        StartCoroutine(Shake());
+        if (shake != null) StopCoroutine(shake);
+        else shakeCenter = scrollView.position;
+        shake = StartCoroutine(Shake());
     }
     IEnumerator Shake()
     {
         var time = shakeTime;
         var point = Vector3.zero;
-        var center = scrollView.position;
         while (time > 0)
         {
             point = Random.insideUnitSphere * shakeAmount;
-            scrollView.position = center + new Vector3(point.x, point.y, 0);
+            scrollView.position = shakeCenter + new Vector3(point.x, point.y, 0);
             time -= Time.deltaTime;
             yield return null;
         }
-        scrollView.position = center;
+        scrollView.position = shakeCenter;
+        shake = null;
     }
 }
