@@ -235,6 +235,7 @@ public class MineShaft : MonoBehaviour
         else if (profile.skill == Skill.InstantBigBonusCash)
         {
             SetCash(properties.totalExtraction * profile.effective);
+            profile.maintainRemaining = 0;
             profile.cooldownRemaining = profile.cooldown;
             managerCooldown = StartCoroutine(ManagerCooldown());
         }
