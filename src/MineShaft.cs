@@ -402,10 +402,17 @@ public class MineShaft : MonoBehaviour
             }
             if (profile.maintainRemaining > 0)
             {
-                profile.maintainRemaining = profile.maintain - offlineTime;
+                int maintain = profile.maintain + (int)((profile.maintain * (float)SkillBuilder.instance.Property.managerBoostTime) / 100);
+                profile.maintainRemaining = maintain - offlineTime;
 
                 if (profile.maintainRemaining < 0)
                     profile.maintainRemaining = 0;
+
+                if (profile.maintainRemaining == 0)
+                {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown - (offlineTime - maintain), 0);
+                    profile.skillTime = System.Convert.ToDateTime(profile.skillTime).AddSeconds(maintain).ToString();
+                }
             }
         }
 

@@ -285,7 +285,16 @@ public class Warehouse : MonoBehaviour
                 profile.cooldownRemaining = Mathf.Max(profile.cooldown - offlineTime, 0);
 
             if (profile.maintainRemaining > 0)
-                profile.maintainRemaining = Mathf.Max(profile.maintain - offlineTime, 0);
+            {
+                var maintain = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100);
+                profile.maintainRemaining = Mathf.Max(maintain - offlineTime, 0);
+
+                if (profile.maintainRemaining == 0)
+                {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown - (offlineTime - maintain), 0);
+                    profile.skillTime = Convert.ToDateTime(profile.skillTime).AddSeconds(maintain).ToString();
+                }
+            }
         }
 
         if (profile.cooldownRemaining > 0)

@@ -319,7 +319,15 @@ public class _Elevator : MonoBehaviour
             profile.cooldownRemaining = Mathf.Max(profile.cooldown - offlineTime, 0);
 
         if (profile.maintainRemaining > 0)
+        {
             profile.maintainRemaining = Mathf.Max(profile.maintain - offlineTime, 0);
+
+            if (profile.maintainRemaining == 0)
+            {
+                profile.cooldownRemaining = Mathf.Max(profile.cooldown - (offlineTime - profile.maintain), 0);
+                profile.skillTime = Convert.ToDateTime(profile.skillTime).AddSeconds(profile.maintain).ToString();
+            }
+        }
 
         if (profile.cooldownRemaining > 0)
         {

@@ -193,6 +193,12 @@ public class _EventMineShaft : MonoBehaviour
                 profile.maintainRemaining = profile.maintain - time;
 
                 if (profile.maintainRemaining < 0) profile.maintainRemaining = 0;
+
+                if (profile.maintainRemaining == 0)
+                {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown - (time - profile.maintain), 0);
+                    profile.skillTime = Convert.ToDateTime(profile.skillTime).AddSeconds(profile.maintain).ToString();
+                }
             }
         }
 

@@ -256,7 +256,16 @@ public class _EventWarehouse : MonoBehaviour
             int time = Utilities.GetOfflineTime(profile.skillTime);
 
             if (profile.cooldownRemaining > 0) profile.cooldownRemaining = Mathf.Max(profile.cooldown - time, 0);
-            if (profile.maintainRemaining > 0) profile.maintainRemaining = Mathf.Max(profile.maintain - time, 0);
+            if (profile.maintainRemaining > 0)
+            {
+                profile.maintainRemaining = Mathf.Max(profile.maintain - time, 0);
+
+                if (profile.maintainRemaining == 0)
+                {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown - (time - profile.maintain), 0);
+                    profile.skillTime = Convert.ToDateTime(profile.skillTime).AddSeconds(profile.maintain).ToString();
+                }
+            }
         }
 
         if (profile.cooldownRemaining > 0)

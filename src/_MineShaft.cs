@@ -286,6 +286,12 @@ public class _MineShaft : MonoBehaviour
                 {
                     profile.maintainRemaining = 0;
                 }
+
+                if (profile.maintainRemaining == 0)
+                {
+                    profile.cooldownRemaining = Mathf.Max(profile.cooldown - (offlineTime - profile.maintain), 0);
+                    profile.skillTime = Convert.ToDateTime(profile.skillTime).AddSeconds(profile.maintain).ToString();
+                }
             }
         }
         

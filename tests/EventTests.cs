@@ -168,6 +168,26 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void ABoostThatRanOutWhileAwayFromTheEventMineIsCoolingDownOnReturn()
+    {
+        Start();
+        Enter();
+        Play("tap _Events.unlockButton");
+        Hire("_EventMineShaft#1");
+        Hire("_EventElevator");
+        Hire("_EventWarehouse");
+        Play("_EventMineShaft.ManagerSkill", "_EventElevator.ManagerSkill", "_EventWarehouse.ManagerSkill", "_Events.ExitEventMine", "wait 2");
+
+        // Back ten seconds after each boost ended.
+        foreach (var kept in Kept.profile)
+            kept.skillTime = DateTime.Parse(kept.skillTime).AddSeconds(-kept.maintain - 10).ToString();
+        Enter();
+        Assert.Equal(3, Kept.profile.Count);
+        Assert.All(Kept.profile, p => Assert.InRange(p.cooldownRemaining, p.cooldown - 15, p.cooldown - 10));
+        Assert.Contains("boostButton (inactive)", Play("show _EventElevator"));
+    }
+
+    [Fact]
     public void FenceTimerOpensTheNextFloorAndKeepsRunningAcrossAnExit()
     {
         Start();

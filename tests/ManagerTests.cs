@@ -140,6 +140,28 @@ public class ManagerTests : GameTest
     }
 
     [Fact]
+    public void ABoostThatRanOutWhileTheGameWasClosedIsCoolingDownAtTheNextStart()
+    {
+        Start();
+        Play("Controller.UnlockMineShaftWithCash", "Controller.SetCash 2000");
+        Hire("MineShaft", "Elevator", "Warehouse");
+        Play("Manager.OverviewDisplay", "tap Manager.activeButton", "Manager.CloseOverview", "quit");
+
+        // The save as if the game had stayed closed until ten seconds after each boost ended.
+        var data = JsonUtility.FromJson<Database.Data>(PlayerPrefs.GetString("Data"));
+        foreach (var saved in data.mine[0].profile)
+            saved.skillTime = System.DateTime.Parse(saved.skillTime).AddSeconds(-saved.maintain - 10).ToString();
+        PlayerPrefs.SetString("Data", JsonUtility.ToJson(data));
+        Host.Reset();
+        Scenes.Register();
+        player.Start();
+
+        foreach (var profile in new[] { Find<MineShaft>().Profiles, Elevator.instance.Profiles, Warehouse.instance.Profiles })
+            Assert.InRange(profile.cooldownRemaining, profile.cooldown - 15, profile.cooldown - 10);
+        Assert.Contains("boostButton (inactive)", Play("show Warehouse"));
+    }
+
+    [Fact]
     public void AChestBoughtWithSuperCashAddsItsCardsAndTooLittleSuperCashBuysNone()
     {
         Start();

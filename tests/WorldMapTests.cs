@@ -97,6 +97,13 @@ public class WorldMapTests : GameTest
             "MineShaft.ManagerSkill");
         var profile = Find<MineShaft>().Profiles;
         Assert.Equal(profile.maintain * 3 / 2, profile.maintainRemaining);
+
+        // A boost still running at a restart keeps its extra time.
+        Play("Manager.CloseManagerPopup", "tap Elevator.managerButton", "Manager.HireManager False", "Manager.CloseManagerPopup",
+            "Elevator.ManagerSkill");
+        Restart();
+        foreach (var boosted in new[] { Find<MineShaft>().Profiles, Elevator.instance.Profiles })
+            Assert.InRange(boosted.maintainRemaining, boosted.maintain * 3 / 2 - 3, boosted.maintain * 3 / 2);
     }
 
     [Fact]
