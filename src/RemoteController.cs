@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Firebase;
+using Firebase.Extensions;
 using Firebase.RemoteConfig;
 using UnityEngine;
 
@@ -22,9 +23,10 @@ public class RemoteController : MonoBehaviour
         else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
         
-        FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task => {
+        FirebaseApp.CheckAndFixDependenciesAsync().ContinueWithOnMainThread(task => {
             var dependencyStatus = task.Result;
             if (dependencyStatus == DependencyStatus.Available) {
                 InitData();
@@ -59,7 +61,7 @@ public class RemoteController : MonoBehaviour
         configSettings.IsDeveloperMode = true;
         FirebaseRemoteConfig.Settings = configSettings;
         System.Threading.Tasks.Task fetchTask = FirebaseRemoteConfig.FetchAsync(System.TimeSpan.Zero);
-        fetchTask.ContinueWith(task => {
+        fetchTask.ContinueWithOnMainThread(task => {
             if (task.IsCanceled || task.IsFaulted) {
                 // Handle failure
                 Debug.Log("Fetch failed.");

@@ -1,9 +1,7 @@
-// Stands in for Firebase (app dependency check and Remote Config): no server, GetValue answers the defaults set, tasks complete at once and their continuations run inline.
+// Stands in for Firebase (app dependency check, Remote Config and the main-thread task extension): no server, GetValue answers the defaults set, tasks complete at once; a plain ContinueWith runs on a worker thread, ContinueWithOnMainThread on the main thread during a frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Firebase
@@ -12,28 +10,19 @@ namespace Firebase
 
     public static class FirebaseApp
     {
-        public static ImmediateTask<DependencyStatus> CheckAndFixDependenciesAsync() => new ImmediateTask<DependencyStatus>(() => DependencyStatus.Available);
+        public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
     }
+}
 
-    // A finished task whose ContinueWith runs at once on the caller's thread; tasks continued inside it do the same.
-    public class ImmediateTask<T> : Task<T>
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
     {
-        public ImmediateTask(Func<T> result) : base(result)
-        {
-            RunSynchronously();
-        }
+        public static Task ContinueWithOnMainThread(this Task task, Action<Task> continuation) =>
+            task.ContinueWith(t => UnityEngine.Host.RunOnMainThread(() => continuation(t)), TaskContinuationOptions.ExecuteSynchronously);
 
-        public new Task ContinueWith(Action<Task<T>> continuation) =>
-            base.ContinueWith(continuation, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, InlineScheduler.Instance);
-    }
-
-    internal class InlineScheduler : TaskScheduler
-    {
-        public static readonly InlineScheduler Instance = new InlineScheduler();
-
-        protected override void QueueTask(Task task) => TryExecuteTask(task);
-        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => TryExecuteTask(task);
-        protected override IEnumerable<Task> GetScheduledTasks() => Enumerable.Empty<Task>();
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation) =>
+            task.ContinueWith(t => UnityEngine.Host.RunOnMainThread(() => continuation(t)), TaskContinuationOptions.ExecuteSynchronously);
     }
 }
 

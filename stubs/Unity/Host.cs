@@ -1,9 +1,11 @@
-// Stands in for Unity's player loop: messages, frames in simulated time, scenes, cloning, the scene fill; Host holds the hooks a host drives it with.
+// Stands in for Unity's player loop: messages, frames in simulated time on the main thread (the one that runs them), scenes, cloning, the scene fill; Host holds the hooks a host drives it with.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -21,6 +23,8 @@ namespace UnityEngine
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
+        private static readonly ConcurrentQueue<Action> mainThreadWork = new ConcurrentQueue<Action>();
+        internal static Thread mainThread;
         internal static string nextScene;
         private static int holding;
         private static bool quitSent;
@@ -31,9 +35,11 @@ namespace UnityEngine
         public static List<T> FindAll<T>() where T : Component => Live().OfType<T>().ToList();
         internal static IEnumerable<Component> Live() => components.Where(c => !c.destroyed && !c.gameObject.IsAsset);
         internal static void Log(string text) => Logged?.Invoke(text);
+        internal static void RunOnMainThread(Action work) => mainThreadWork.Enqueue(work);
 
         public static void Frame()
         {
+            mainThread = Thread.CurrentThread;
             Time.frameCount++;
             Time.deltaTime = FrameSeconds;
             Time.now += FrameSeconds;
@@ -45,6 +51,9 @@ namespace UnityEngine
                 }
             foreach (MonoBehaviour b in Live().OfType<MonoBehaviour>().ToArray())
                 if (b.on && b.started && !b.destroyed) Send(b, "Update");
+            while (mainThreadWork.TryDequeue(out Action work))
+                try { work(); }
+                catch (Exception e) { Debug.LogException(e); }
             foreach (Coroutine routine in routines.ToArray()) routine.Resume();
             routines.RemoveAll(r => r.done);
             EndOfFrame();
@@ -66,6 +75,8 @@ namespace UnityEngine
             objects.Clear(); components.Clear(); routines.Clear(); doomed.Clear(); scenes.Clear();
             ActiveScene = "";
             nextScene = null;
+            mainThreadWork.Clear();
+            mainThread = null;
             holding = 0;
             QuitRequested = quitSent = false;
             Time.now = Time.deltaTime = 0;

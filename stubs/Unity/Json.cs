@@ -1,10 +1,11 @@
-// Stands in for Unity's JsonUtility (handed on to Newtonsoft.Json) and PlayerPrefs (kept in a JSON file).
+// Stands in for Unity's JsonUtility (handed on to Newtonsoft.Json) and PlayerPrefs (kept in a JSON file; like Unity's, it throws off the main thread).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -67,6 +68,8 @@ namespace UnityEngine
         {
             get
             {
+                if (Host.mainThread != null && Thread.CurrentThread != Host.mainThread)
+                    throw new InvalidOperationException("PlayerPrefs can only be called from the main thread.");
                 if (values != null) return values;
                 values = new Dictionary<string, object>();
                 if (File.Exists(FilePath))
