@@ -55,7 +55,7 @@ public class DailyGifts : MonoBehaviour
             dailyButton.SetActive(true);
             current = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
             current = current.AddSeconds(Convert.ToDouble(www.text)).ToLocalTime();
-            collected = current.Day != lastGift.Day || current.Month != lastGift.Month;
+            collected = current.Date != lastGift.Date;
             if (collected && dailyGift == 7)
             {
                 dailyGift = 0;
@@ -141,7 +141,7 @@ public class DailyGifts : MonoBehaviour
 
         giftAnimation.wrapMode = WrapMode.Once;
 
-        lastGift = DateTime.Now;
+        lastGift = current;
 
         dailyGift += 1;
 

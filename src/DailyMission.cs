@@ -54,7 +54,7 @@ public class DailyMission : MonoBehaviour
                 properties.lastMissionTime = new DateTime().ToString();
             }
             lastQuest = Convert.ToDateTime(properties.lastMissionTime);
-            if (lastQuest.Day != current.Day || lastQuest.Month != current.Month)
+            if (lastQuest.Date != current.Date)
             {
                 if (properties.missionState == MissionState.Complete)
                 {

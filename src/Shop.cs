@@ -105,7 +105,7 @@ public class Shop : MonoBehaviour
             if (LastGetAds != string.Empty)
             {
                 lastGet = System.Convert.ToDateTime(LastGetAds);
-                if (lastGet.Day != current.Day || lastGet.Month != current.Month)
+                if (lastGet.Date != current.Date)
                 {
                     FreeSuperCash = 0;
                     LastGetAds = string.Empty;

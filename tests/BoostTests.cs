@@ -116,6 +116,22 @@ public class BoostTests : GameTest
     }
 
     [Fact]
+    public void ANewPlayerGetsTheFirstGiftOnNewYearsDay()
+    {
+        server.Clock = () => new DateTimeOffset(new DateTime(2036, 1, 1, 12, 0, 0));
+        try
+        {
+            Start();
+            Assert.Contains("[notify] Collect successfully.", Play("DailyGifts.DailyGiftDisplay", "tap DailyGifts.collectButton"));
+            Assert.Equal(1, Find<DailyGifts>().DailyGift);
+        }
+        finally
+        {
+            server.Clock = () => DateTimeOffset.UtcNow;
+        }
+    }
+
+    [Fact]
     public void TheShopSellsInstantCashForSuperCash()
     {
         Start();
