@@ -47,7 +47,7 @@ public class DailyGifts : MonoBehaviour
 
     IEnumerator Initializing()
     {
-        WWW www = new WWW(timeUrl);
+        using WWW www = new WWW(timeUrl);
         yield return www;
 
         if (www.error == null)

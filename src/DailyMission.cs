@@ -41,7 +41,7 @@ public class DailyMission : MonoBehaviour
 
     IEnumerator Initializing()
     {
-        WWW www = new WWW(timeUrl);
+        using WWW www = new WWW(timeUrl);
         yield return www;
 
         if (www.error == null)

@@ -9,7 +9,7 @@ public class Network : MonoBehaviour {
     }
 
     private IEnumerator InternetChecking(System.Action hasConnected) {
-        WWW www = new WWW(checkUrl);
+        using WWW www = new WWW(checkUrl);
 
         yield return www;
 

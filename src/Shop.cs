@@ -95,7 +95,7 @@ public class Shop : MonoBehaviour
 
     IEnumerator Initializing() // get Current Datetime ...
     {
-        WWW www = new WWW(timeUrl);
+        using WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null)
         {

@@ -34,7 +34,7 @@ public class _Database : MonoBehaviour
 
     IEnumerator GetCurrentTimeFromInternet()
     {
-        WWW www = new WWW(timeUrl);
+        using WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null)
         {

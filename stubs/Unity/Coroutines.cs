@@ -66,7 +66,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW
+    public class WWW : IDisposable
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Task<(string text, string error)> request;
@@ -90,6 +90,7 @@ namespace UnityEngine
         }
 
         internal void Wait() => request.Wait();
+        public void Dispose() { } // the response is released when the request ends; nothing else is held
         private bool isDone => request.IsCompleted;
         public string error => isDone ? request.Result.error : null;
         public string text => isDone ? request.Result.text : "";
