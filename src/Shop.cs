@@ -95,7 +95,7 @@ public class Shop : MonoBehaviour
 
     IEnumerator Initializing() // get Current Datetime ...
     {
-        WWW www = new WWW(timeUrl);
+        using WWW www = new WWW(timeUrl);
         yield return www;
         if (www.error == null)
         {
@@ -105,7 +105,7 @@ public class Shop : MonoBehaviour
             if (LastGetAds != string.Empty)
             {
                 lastGet = System.Convert.ToDateTime(LastGetAds);
-                if (lastGet.Day != current.Day || lastGet.Month != current.Month)
+                if (lastGet.Date != current.Date)
                 {
                     FreeSuperCash = 0;
                     LastGetAds = string.Empty;
