@@ -43,7 +43,13 @@ public class Boost : MonoBehaviour
     {
         instance = this;
         waitForSeconds = new WaitForSeconds(1);
+    }
+
+    private void OnEnable()
+    {
         GalriTraUtils.THIS.handleReward += handleReward;
+        if (boosting)
+            StartCoroutine(Boosting());
     }
 
     public void Initialize(int duration, int maxDuration, int effective)

@@ -56,7 +56,10 @@ public class Graphic : MonoBehaviour
         //Suscribe events for musictoggle.
         Sound.instance.onMuteMusic = (this.MusicButtonDisplay);
         Sound.instance.onMuteSound = (this.SoundButtonDisplay);
+    }
 
+    private void OnEnable()
+    {
         GalriTraUtils.THIS.handleFalse += handleFalse;
         GalriTraUtils.THIS.handleReward += handleReward;
     }

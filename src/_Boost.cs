@@ -55,9 +55,15 @@ public class _Boost : MonoBehaviour
     private void Awake()
     {
         instance = this;
+    }
 
+    private void OnEnable()
+    {
         GalriTraUtils.THIS.handleFalse += handleFalse;
         GalriTraUtils.THIS.handleReward += handleReward;
+
+        if (boosting)
+            StartCoroutine(Boosting());
     }
 
     private void Start()

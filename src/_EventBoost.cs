@@ -40,8 +40,14 @@ public class _EventBoost : MonoBehaviour
     private void Awake()
     {
         instance = this;
+    }
+
+    private void OnEnable()
+    {
         GalriTraUtils.THIS.handleFalse += handleFalse;
         GalriTraUtils.THIS.handleReward += handleReward;
+        if (boosting)
+            StartCoroutine(Boosting());
     }
 
     public void Initialize()

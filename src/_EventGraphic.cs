@@ -197,10 +197,14 @@ public class _EventGraphic : MonoBehaviour
 
     private void Awake()
     {
-        GalriTraUtils.THIS.handleFalse += handleFalse;
-        GalriTraUtils.THIS.handleReward += handleReward;
         Sound.instance.onMuteMusic = MusicButtonDisplay;
         Sound.instance.onMuteSound = SoundButtonDisplay;
+    }
+
+    private void OnEnable()
+    {
+        GalriTraUtils.THIS.handleFalse += handleFalse;
+        GalriTraUtils.THIS.handleReward += handleReward;
     }
 
     public void CompleteDisplay(int bonusPoint, int totalPoint)

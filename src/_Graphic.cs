@@ -28,10 +28,13 @@ public partial class _Graphic : MonoBehaviour
     }
     private void Awake()
     {
-        GalriTraUtils.THIS.handleReward += handleReward;
-        GalriTraUtils.THIS.handleFalse += handleFalse;
         Sound.instance.onMuteMusic = MusicButtonDisplay;
         Sound.instance.onMuteSound = SoundButtonDisplay;
+    }
+    private void OnEnable()
+    {
+        GalriTraUtils.THIS.handleReward += handleReward;
+        GalriTraUtils.THIS.handleFalse += handleFalse;
     }
     public void SupportUsAds()
     {

@@ -10,7 +10,7 @@ public class _Recollect : MonoBehaviour
 
     private double cash;
 
-    private void Start()
+    private void OnEnable()
     {
         GalriTraUtils.THIS.handleReward += handleReward;
     }
