@@ -596,7 +596,7 @@ public class _EventGraphic : MonoBehaviour
     public void QuitCancel()
     {
         exitIsShow = false;
-        popup.overlay.SetActive(false);
+        popup.overlay.SetActive(popup.completePopup.activeInHierarchy);
         popup.quitPopup.SetActive(false);
     }
 

@@ -447,7 +447,7 @@ public partial class _Graphic : MonoBehaviour
     public void QuitCancel()
     {
         exitIsShow = false;
-        popup.overlay.SetActive(false);
+        popup.overlay.SetActive(popup.completePopup.activeInHierarchy);
         popup.quitPopup.SetActive(false);
     }
 
