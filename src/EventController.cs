@@ -298,6 +298,10 @@ public class EventController : MonoBehaviour
             StopAllCoroutines();
         }
         else
+        {
             CheckEvent();
+            if (loadingFake.screen.activeSelf)
+                StartCoroutine(Loading());
+        }
     }
 }

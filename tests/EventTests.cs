@@ -79,6 +79,14 @@ public class EventTests : GameTest
         Assert.Equal("Main", Host.ActiveScene);
     }
 
+    [Fact]
+    public void APauseOnTheLoadingScreenStillEntersTheEventMine()
+    {
+        Start();
+        Play("EventController.EventPopupDisplay", "tap EventController.eventItems[0]", "wait 1");
+        Assert.Contains("[scene Events]", Play("pause", "resume", "wait 6"));
+    }
+
     static void Set(DateTime end) =>
         typeof(_Database).GetField("endEventTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(_Database.instance, end.ToString("yyyy-MM-dd HH:mm:ss"));
