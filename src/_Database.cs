@@ -39,7 +39,7 @@ public class _Database : MonoBehaviour
         if (www.error == null)
         {
             current = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
-            current = current.AddSeconds(Convert.ToDouble(www.text)).ToLocalTime();
+            current = current.AddSeconds(Convert.ToDouble(www.text) - Time.realtimeSinceStartup).ToLocalTime();
             actived = true;
         }
         else

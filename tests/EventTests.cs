@@ -80,6 +80,19 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void TimeFetchedOnAResumeAfterNoConnectionAtLaunchGivesTheRightTimeLeft()
+    {
+        // No time server at launch; a minute later it answers and the app is left and resumed.
+        Scenes.ServerUrl = "http://127.0.0.1:1";
+        Start();
+        Assert.Contains("remainingTime[0] = Event not available", Play("show EventController"));
+        typeof(_Database).GetField("timeUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(_Database.instance, server.Url + "/index.php?index=get_time");
+        Set(DateTime.Now.AddSeconds(3750));
+        Assert.Contains("Time left: <color=#FFEE00FF>1h 2m</color>", Play("wait 60", "pause", "resume", "wait 1", "pause", "resume", "show EventController"));
+    }
+
+    [Fact]
     public void APauseOnTheLoadingScreenStillEntersTheEventMine()
     {
         Start();
