@@ -28,7 +28,7 @@ public class _CollectGift : MonoBehaviour
 
     public void Collect(double cash, Transform source = null)
     {
-        double cashPerItem = Math.Round(cash / itemCount);
+        double cashPerItem = cash / itemCount;
         StartCoroutine(SpawnCash(cashPerItem, source != null ? source : sourcePoint));
     }
     IEnumerator SpawnCash(double cashPerItem, Transform source)
