@@ -28,10 +28,13 @@ public partial class _Graphic : MonoBehaviour
     }
     private void Awake()
     {
-        GalriTraUtils.THIS.handleReward += handleReward;
-        GalriTraUtils.THIS.handleFalse += handleFalse;
         Sound.instance.onMuteMusic = MusicButtonDisplay;
         Sound.instance.onMuteSound = SoundButtonDisplay;
+    }
+    private void OnEnable()
+    {
+        GalriTraUtils.THIS.handleReward += handleReward;
+        GalriTraUtils.THIS.handleFalse += handleFalse;
     }
     public void SupportUsAds()
     {
@@ -444,7 +447,7 @@ public partial class _Graphic : MonoBehaviour
     public void QuitCancel()
     {
         exitIsShow = false;
-        popup.overlay.SetActive(false);
+        popup.overlay.SetActive(popup.completePopup.activeInHierarchy);
         popup.quitPopup.SetActive(false);
     }
 
