@@ -143,7 +143,9 @@ public class Player
         var parameters = method.GetParameters();
         var arguments = parameters.Select((p, i) => Argument(p.ParameterType, parameters.Length == 1 ? argument : words[i])).ToArray();
         var result = method.Invoke(component, arguments);
-        if (method.ReturnType != typeof(void) && !(result is IEnumerator))
+        if (result is IEnumerator routine)
+            (component as MonoBehaviour)?.StartCoroutine(routine);
+        else if (method.ReturnType != typeof(void))
             output.WriteLine("= " + result);
     }
 
