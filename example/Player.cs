@@ -169,10 +169,10 @@ public class Player
         object value = Find(reference.Substring(0, dot));
         foreach (var name in reference.Substring(dot + 1).Split('.'))
         {
-            var index = name.Split('[', ']');
-            value = value.GetType().GetField(index[0], All).GetValue(value);
-            if (index.Length > 1)
-                value = ((IList)value)[int.Parse(index[1])];
+            var parts = name.Split('[', ']');
+            value = value.GetType().GetField(parts[0], All).GetValue(value);
+            if (parts.Length > 1)
+                value = ((IList)value)[int.Parse(parts[1])];
         }
         if (value is GameObject gameObject)
             value = gameObject.GetComponent<Button>() ?? gameObject.transform.Cast<Transform>()
