@@ -95,10 +95,10 @@ public static class Scenes
         }
         Finish(objects.Values.Concat(Get<Fence[]>(controller, "fenceGroup")));
         Get<GameObject>(objects[typeof(WorldMap)], "prestigePopup").SetActive(false);
-        Set(objects[typeof(EventController)], "worldMap", Get(objects[typeof(Graphic)], "popup.worldMap"));
-        Effects(objects[typeof(Graphic)]);
-        Steps(objects[typeof(Graphic)]);
-        Get<GameObject>(objects[typeof(DailyMission)], "dailyMissionButton").SetActive(false);
+        Set(objects[typeof(EventController)], "worldMap", Get(graphic, "popup.worldMap"));
+        Effects(graphic);
+        Steps(graphic);
+        Get<GameObject>(dailyMission, "dailyMissionButton").SetActive(false);
         Managed(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(Gacha)], objects[typeof(EventController)], objects[typeof(Confirm)]);
     }
 
