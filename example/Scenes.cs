@@ -99,11 +99,11 @@ public static class Scenes
         Effects(graphic);
         Steps(graphic);
         Get<GameObject>(dailyMission, "dailyMissionButton").SetActive(false);
-        Managed(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(Gacha)], objects[typeof(EventController)], objects[typeof(Confirm)]);
+        Panels(objects[typeof(Manager)], objects[typeof(Shop)], objects[typeof(Gacha)], objects[typeof(EventController)], objects[typeof(Confirm)]);
     }
 
     // The manager, shop and chest popups' closed dialogs and panels, as the scene file holds them.
-    static void Managed(Component manager, Component shop, Component gacha, Component events, Component confirm)
+    static void Panels(Component manager, Component shop, Component gacha, Component events, Component confirm)
     {
         Set(gacha, "eventReward", Get(events, "rewardPopup"));
         Closed(manager, "overlay", "confirmPopup");
