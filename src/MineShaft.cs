@@ -151,7 +151,7 @@ public class MineShaft : MonoBehaviour
         {
             case Skill.MiningSpeed:
                 {
-                    if (profile.experience == 0)
+                    if (profile.experience == Experience.Expert)
                         profile.effective = Manager.instance.GetSuperManagerEffective(profile.skill);
 
                     mineShaftBoost.miningSpeed = profile.effective;
@@ -159,7 +159,7 @@ public class MineShaft : MonoBehaviour
                 }
             case Skill.WalkingSpeed:
                 {
-                    if (profile.experience == 0)
+                    if (profile.experience == Experience.Expert)
                         profile.effective = Manager.instance.GetSuperManagerEffective(profile.skill);
 
                     mineShaftBoost.walkingSpeed = profile.effective;
