@@ -220,7 +220,7 @@ public class MineShaft : MonoBehaviour
         Manager.instance.ActiveManager(-1);
         ActiveSkill();
 
-        profile.maintainRemaining = profile.maintain + (int)((profile.maintain * (float)SkillBuilder.instance.Property.managerBoostTime) / 100);
+        profile.maintainRemaining = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100);
         profile.skillTime = System.DateTime.Now.ToString();
 
         if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed ||
@@ -402,7 +402,7 @@ public class MineShaft : MonoBehaviour
             }
             if (profile.maintainRemaining > 0)
             {
-                int maintain = profile.maintain + (int)((profile.maintain * (float)SkillBuilder.instance.Property.managerBoostTime) / 100);
+                int maintain = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100);
                 profile.maintainRemaining = maintain - offlineTime;
 
                 if (profile.maintainRemaining < 0)
@@ -524,7 +524,7 @@ public class MineShaft : MonoBehaviour
 
     public void SetCash(double cash)
     {
-        properties.cash += (cash);
+        properties.cash += cash;
         cashLabel.text = Utilities.ConvertCash(properties.cash);
 
         if (cash > 0 && profile != null && idleMiner > 0)
