@@ -500,14 +500,11 @@ public class MineShaft : MonoBehaviour
 
     private void SetMiners(int miners)
     {
-        GameObject miner = null;
-        Vector3 position = Vector3.zero;
-
         for (int i = minerList.Count; i < miners; i++)
         {
-            position = gatheringPoint.position + Vector3.right * (i * minerOffset);
+            Vector3 position = gatheringPoint.position + Vector3.right * (i * minerOffset);
 
-            miner = Instantiate(minerPrefab, position, Quaternion.identity);
+            GameObject miner = Instantiate(minerPrefab, position, Quaternion.identity);
             minerList.Add(miner.GetComponent<Miner>());
             miner.transform.parent = mineShaftGroup;
             minerList[i].Initialize(this);
