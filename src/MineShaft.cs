@@ -141,7 +141,7 @@ public class MineShaft : MonoBehaviour
         });
 
         mineShaftBoost.Refresh();
-        boostButton.SetActive(profile == null ? false : true);
+        boostButton.SetActive(profile != null);
         waitForSeconds = new WaitForSeconds(1);
     }
 
@@ -432,7 +432,7 @@ public class MineShaft : MonoBehaviour
         if (profile.cooldownRemaining == 0 && profile.maintainRemaining == 0)
             Manager.instance.ActiveManager(1);
 
-        boostButton.SetActive((profile.cooldownRemaining == 0 && profile.maintainRemaining == 0) ? true : false);
+        boostButton.SetActive(profile.cooldownRemaining == 0 && profile.maintainRemaining == 0);
 
         StartMining();
     }
@@ -514,9 +514,9 @@ public class MineShaft : MonoBehaviour
 
     public void CanUpgrade(bool value, int level)
     {
-        levelUpArrows[0].SetActive(level > 0 ? true : false);
-        levelUpArrows[1].SetActive(level > 9 ? true : false);
-        levelUpArrows[2].SetActive(level >= 50 ? true : false);
+        levelUpArrows[0].SetActive(level > 0);
+        levelUpArrows[1].SetActive(level > 9);
+        levelUpArrows[2].SetActive(level >= 50);
     }
 
     public void SetCash(double cash)
