@@ -113,13 +113,13 @@ public class OverviewItem : MonoBehaviour {
                     effective.text = "Instant x" + profile.effective + " Cash To Elevator";
                     break;
                 case Skill.InstantBigBonusCash:
-                    var floor = Controller.instance.MineShafts[profile.floor];
-                    double cash = floor.Property.totalExtraction * profile.effective;
+                    var mineShaft = Controller.instance.MineShafts[profile.floor];
+                    double cash = mineShaft.Property.totalExtraction * profile.effective;
                     effective.text = "Instant " + Utilities.ConvertCash(cash) + " Cash";
                     break;
                 case Skill.SpawnBonusCashEveryFiveSeconds:
-                    double cash2 = Controller.instance.GetIdleCash();
-                    effective.text = "Spawn " + Utilities.ConvertCash(cash2 * profile.effective) + " Cash Every 5 Seconds";
+                    double idleCash = Controller.instance.GetIdleCash();
+                    effective.text = "Spawn " + Utilities.ConvertCash(idleCash * profile.effective) + " Cash Every 5 Seconds";
                     break;
                 case Skill.MultiplyIncomesCurrentAboveBelowShafts:
                     effective.text = "x" + profile.effective + " Incomes Current, Above, Below Shafts";
