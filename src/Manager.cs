@@ -211,11 +211,11 @@ public class Manager : MonoBehaviour
             }
             if (cards[i].leftCard > 0 && cards[i].level < setting.superManagerConfig.maxLevel)
             {
-                int left = System.Array.Find(setting.superManagerConfig.superManagerCard, target => target.level == cards[i].level + 1).cards;
-                if (cards[i].leftCard >= left)
+                int needed = System.Array.Find(setting.superManagerConfig.superManagerCard, target => target.level == cards[i].level + 1).cards;
+                if (cards[i].leftCard >= needed)
                 {
                     cards[i].level++;
-                    cards[i].leftCard -= left;
+                    cards[i].leftCard -= needed;
                     if(cards[i].leftCard > 0)
                     {
                         //  Check the same card again
