@@ -323,7 +323,7 @@ public class Model : MonoBehaviour {
         }
 
         float factor = (priceFactor + 100) / 100;
-        double price = basePrice * ((Math.Pow(factor, (currentLevel + step)) - Math.Pow(factor, currentLevel)) / (factor - 1));
+        double price = basePrice * ((Math.Pow(factor, currentLevel + step) - Math.Pow(factor, currentLevel)) / (factor - 1));
 
         return Math.Round(price);
     }
@@ -371,7 +371,7 @@ public class Model : MonoBehaviour {
         property.level = currentLevel + step;
         property.walkingSpeed = setting.mineShaft.defaultWalkingSpeed;
         property.miners = setting.mineShaft.defaultMiners + added;
-        property.workerCapacity = Math.Round(upgradePrice * basePrice * Math.Pow(upgradeBonus, (currentLevel + step - 1)) * multiplier);
+        property.workerCapacity = Math.Round(upgradePrice * basePrice * Math.Pow(upgradeBonus, currentLevel + step - 1) * multiplier);
         property.miningSpeed = Math.Round(property.workerCapacity / setting.mineShaft.defaultMiningTime);
         property.totalExtraction = GetTotalPerformance(1, distance, property.walkingSpeed, property.miningSpeed, property.workerCapacity);
 
@@ -385,7 +385,7 @@ public class Model : MonoBehaviour {
         float upgradeBonus = (setting.elevator.upgradeLoadBonusFactor + 100) / 100;
 
         property.level = currentLevel + step;
-        property.load = Math.Round(loadFactor * basePrice * Math.Pow(upgradeBonus, (currentLevel + step - 1)));
+        property.load = Math.Round(loadFactor * basePrice * Math.Pow(upgradeBonus, currentLevel + step - 1));
         property.loadingSpeed = Math.Round(property.load / setting.elevator.defaultLoadingTime);
         property.movementSpeed = (float) Math.Round(setting.elevator.defaultMovementSpeed + ((currentLevel + step) * (setting.elevator.defaultMovementSpeed * (setting.elevator.movementSpeedFactor / 100))), 2);
         property.totalTransportation = GetTotalPerformance(1, distance, property.movementSpeed, property.loadingSpeed, property.load);
@@ -408,7 +408,7 @@ public class Model : MonoBehaviour {
 
         property.level = currentLevel + step;
         property.transporter = setting.warehouse.defaultTransporter + added;
-        property.loadPerTransporter = Math.Round(loadFactor * basePrice * Math.Pow(upgradeBonus, (currentLevel + step - 1)));
+        property.loadPerTransporter = Math.Round(loadFactor * basePrice * Math.Pow(upgradeBonus, currentLevel + step - 1));
         property.loadingSpeed = Math.Round(property.loadPerTransporter / setting.warehouse.defaultLoadingTime);
         property.walkingSpeed = setting.warehouse.defaultWalkingSpeed;
         property.totalTransportation = GetTotalPerformance(2, distance, property.walkingSpeed, property.loadingSpeed, property.loadPerTransporter);
