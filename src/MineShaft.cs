@@ -141,7 +141,7 @@ public class MineShaft : MonoBehaviour
         });
 
         mineShaftBoost.Refresh();
-        boostButton.SetActive(profile == null ? false : true);
+        boostButton.SetActive(profile != null);
         waitForSeconds = new WaitForSeconds(1);
     }
 
@@ -151,7 +151,7 @@ public class MineShaft : MonoBehaviour
         {
             case Skill.MiningSpeed:
                 {
-                    if (profile.experience == 0)
+                    if (profile.experience == Experience.Expert)
                         profile.effective = Manager.instance.GetSuperManagerEffective(profile.skill);
 
                     mineShaftBoost.miningSpeed = profile.effective;
@@ -159,7 +159,7 @@ public class MineShaft : MonoBehaviour
                 }
             case Skill.WalkingSpeed:
                 {
-                    if (profile.experience == 0)
+                    if (profile.experience == Experience.Expert)
                         profile.effective = Manager.instance.GetSuperManagerEffective(profile.skill);
 
                     mineShaftBoost.walkingSpeed = profile.effective;
@@ -220,7 +220,7 @@ public class MineShaft : MonoBehaviour
         Manager.instance.ActiveManager(-1);
         ActiveSkill();
 
-        profile.maintainRemaining = profile.maintain + (int)((profile.maintain * (float)SkillBuilder.instance.Property.managerBoostTime) / 100);
+        profile.maintainRemaining = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100);
         profile.skillTime = System.DateTime.Now.ToString();
 
         if (profile.skill == Skill.MiningSpeed || profile.skill == Skill.WalkingSpeed ||
@@ -402,7 +402,7 @@ public class MineShaft : MonoBehaviour
             }
             if (profile.maintainRemaining > 0)
             {
-                int maintain = profile.maintain + (int)((profile.maintain * (float)SkillBuilder.instance.Property.managerBoostTime) / 100);
+                int maintain = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100);
                 profile.maintainRemaining = maintain - offlineTime;
 
                 if (profile.maintainRemaining < 0)
@@ -432,7 +432,7 @@ public class MineShaft : MonoBehaviour
         if (profile.cooldownRemaining == 0 && profile.maintainRemaining == 0)
             Manager.instance.ActiveManager(1);
 
-        boostButton.SetActive((profile.cooldownRemaining == 0 && profile.maintainRemaining == 0) ? true : false);
+        boostButton.SetActive(profile.cooldownRemaining == 0 && profile.maintainRemaining == 0);
 
         StartMining();
     }
@@ -500,14 +500,11 @@ public class MineShaft : MonoBehaviour
 
     private void SetMiners(int miners)
     {
-        GameObject miner = null;
-        Vector3 position = Vector3.zero;
-
         for (int i = minerList.Count; i < miners; i++)
         {
-            position = gatheringPoint.position + Vector3.right * (i * minerOffset);
+            Vector3 position = gatheringPoint.position + Vector3.right * (i * minerOffset);
 
-            miner = Instantiate(minerPrefab, position, Quaternion.identity);
+            GameObject miner = Instantiate(minerPrefab, position, Quaternion.identity);
             minerList.Add(miner.GetComponent<Miner>());
             miner.transform.parent = mineShaftGroup;
             minerList[i].Initialize(this);
@@ -517,14 +514,14 @@ public class MineShaft : MonoBehaviour
 
     public void CanUpgrade(bool value, int level)
     {
-        levelUpArrows[0].SetActive(level > 0 ? true : false);
-        levelUpArrows[1].SetActive(level > 9 ? true : false);
-        levelUpArrows[2].SetActive(level >= 50 ? true : false);
+        levelUpArrows[0].SetActive(level > 0);
+        levelUpArrows[1].SetActive(level > 9);
+        levelUpArrows[2].SetActive(level >= 50);
     }
 
     public void SetCash(double cash)
     {
-        properties.cash += (cash);
+        properties.cash += cash;
         cashLabel.text = Utilities.ConvertCash(properties.cash);
 
         if (cash > 0 && profile != null && idleMiner > 0)
