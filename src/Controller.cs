@@ -121,10 +121,9 @@ public class Controller : MonoBehaviour
     {
         mineShafts = new List<MineShaft>();
 
-        var position = Vector3.zero;
         for (var i = 0; i < data.mine[data.targetMine].mineShaft.Count; i++)
         {
-            position = barrier.position + Vector3.down * setting.mineShaft.mineShaftOffset * i;
+            var position = barrier.position + Vector3.down * setting.mineShaft.mineShaftOffset * i;
 
             var gameObject = Instantiate(mineShaftPrefab, position, Quaternion.identity);
             mineShafts.Add(gameObject.GetComponent<MineShaft>());
@@ -178,8 +177,7 @@ public class Controller : MonoBehaviour
         if (mineShafts.Count < setting.mineShaft.barrierUnlockStep)
             return;
 
-        var step = 0;
-        step = data.mine[data.targetMine].fenceIndex / setting.mineShaft.barrierUnlockStep - 1;
+        var step = data.mine[data.targetMine].fenceIndex / setting.mineShaft.barrierUnlockStep - 1;
         for (var i = 0; i < fenceGroup.Length; i++)
         {
             if (step == i && mineShafts.Count == 
@@ -237,12 +235,11 @@ public class Controller : MonoBehaviour
 
         for (var i = 0; i < data.mine[data.targetMine].profile.Count; i++)
         {
-            Profile profile;
             if (data.mine[data.targetMine].profile[i].assign)
             {
                 if (data.mine[data.targetMine].profile[i].position == Position.MineShaft)
                 {
-                    profile = data.mine[data.targetMine].profile[i];
+                    var profile = data.mine[data.targetMine].profile[i];
                     var floor = profile.floor;
                     profile.skillAction = () => { mineShafts[floor].ManagerSkill(); };
 
@@ -795,7 +792,7 @@ public class Controller : MonoBehaviour
 
     private void UnlockMineShaft()
     {
-        var position = Vector3.zero;
+        Vector3 position;
         if (mineShafts.Count == 0)
             position = barrier.position;
         else
