@@ -125,8 +125,8 @@ public class Controller : MonoBehaviour
         {
             var position = barrier.position + Vector3.down * setting.mineShaft.mineShaftOffset * i;
 
-            var gameObject = Instantiate(mineShaftPrefab, position, Quaternion.identity);
-            mineShafts.Add(gameObject.GetComponent<MineShaft>());
+            var mineShaft = Instantiate(mineShaftPrefab, position, Quaternion.identity);
+            mineShafts.Add(mineShaft.GetComponent<MineShaft>());
             mineShafts[i].Property = data.mine[data.targetMine].mineShaft[i];
             mineShafts[i].Initialize(this);
         }
@@ -431,16 +431,16 @@ public class Controller : MonoBehaviour
     private void UpdateOfflineCash()
     {
         var away = Utilities.GetOfflineTime(data.mine[data.targetMine].offline);
-        var lastLogin = Mathf.Clamp(away, 0, setting.configuration.maxStorageTime);
-        lastOfflineDuration = lastLogin;
+        var offlineTime = Mathf.Clamp(away, 0, setting.configuration.maxStorageTime);
+        lastOfflineDuration = offlineTime;
 
-        if (lastLogin == 0 || lastLogin < setting.configuration.minStorageTime)
+        if (offlineTime == 0 || offlineTime < setting.configuration.minStorageTime)
         {
             if (_Database.instance.GetData.completed)
             {
-                var data = _Database.instance.GetData;
-                data.completed = false;
-                _Database.instance.SetData(data);
+                var eventData = _Database.instance.GetData;
+                eventData.completed = false;
+                _Database.instance.SetData(eventData);
                 StartCoroutine(DelayToShowEventPopup());
             }
             else
@@ -462,12 +462,12 @@ public class Controller : MonoBehaviour
         if (data.mine[data.targetMine].adsBoostRemaining > away)
             boost *= setting.boost.effective;
 
-        offlineCash = idleCash * lastLogin * boost * data.idleCashBoost;
+        offlineCash = idleCash * offlineTime * boost * data.idleCashBoost;
         if (offlineCash == 0)
             return;
 
         graphic.OfflineCashDisplay(offlineCash);
-        graphic.OfflineTimeDisplay(lastLogin);
+        graphic.OfflineTimeDisplay(offlineTime);
         CloseAllPopup();
         graphic.ShowPopup(true, Graphic.Dialog.Collect);
     }
@@ -602,7 +602,7 @@ public class Controller : MonoBehaviour
     }
 
 
-    private void DoubeIdleCash()
+    private void DoubleIdleCash()
     {
         offlineCashFactor = 2;
         graphic.OfflineCashDisplay(offlineCash * offlineCashFactor);
@@ -627,9 +627,9 @@ public class Controller : MonoBehaviour
 
         if (_Database.instance.GetData.completed)
         {
-            var data = _Database.instance.GetData;
-            data.completed = false;
-            _Database.instance.SetData(data);
+            var eventData = _Database.instance.GetData;
+            eventData.completed = false;
+            _Database.instance.SetData(eventData);
             StartCoroutine(DelayToShowEventPopup());
         }
         else
@@ -817,11 +817,11 @@ public class Controller : MonoBehaviour
         data.mine[data.targetMine].mineShaft.Add(properties);
 
         var depth = setting.mineShaft.mineShaftOffset * mineShafts.Count;
-        var distanceGround = model.GetTotalPerformance(1, depth,
+        var totalTransportation = model.GetTotalPerformance(1, depth,
             elevator.Property.movementSpeed, elevator.Property.loadingSpeed,
             elevator.Property.load);
 
-        elevator.UpdateCable(mineShafts.Count - 1, setting.mineShaft.mineShaftOffset, distanceGround);
+        elevator.UpdateCable(mineShafts.Count - 1, setting.mineShaft.mineShaftOffset, totalTransportation);
 
         sound.Play("Explosion");
 
@@ -1166,7 +1166,7 @@ public class Controller : MonoBehaviour
     {
         if (type == 22)
         {
-            DoubeIdleCash();
+            DoubleIdleCash();
             Tracking.instance.AdsRevenue("DoubleOfflineCash");
         }
     }
