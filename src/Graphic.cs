@@ -195,7 +195,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Shop", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Shop", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -206,7 +206,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Boost", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Boost", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -217,7 +217,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Gacha", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Gacha", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -228,7 +228,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Rating", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Rating", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -239,7 +239,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Social", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Social", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -250,7 +250,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Setting", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Setting", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -261,7 +261,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Collect", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Collect", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -276,7 +276,7 @@ public class Graphic : MonoBehaviour
                     }
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Manager", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Manager", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -287,7 +287,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("MoreGame", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("MoreGame", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -298,7 +298,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("WorldMap", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("WorldMap", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -309,7 +309,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Elevator", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Elevator", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -324,7 +324,7 @@ public class Graphic : MonoBehaviour
                     }
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Overview", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Overview", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -335,7 +335,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Warehouse", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Warehouse", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -346,7 +346,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("MineShaft", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("MineShaft", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -361,7 +361,7 @@ public class Graphic : MonoBehaviour
                     }
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Inventory", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Inventory", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -372,7 +372,7 @@ public class Graphic : MonoBehaviour
 
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("DailyGift", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("DailyGift", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -382,7 +382,7 @@ public class Graphic : MonoBehaviour
                     popup.piggyBankPopup.SetActive(value);
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("PiggyBank", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("PiggyBank", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -392,7 +392,7 @@ public class Graphic : MonoBehaviour
                     popup.recollectPopup.SetActive(value);
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Recollect", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Recollect", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -402,7 +402,7 @@ public class Graphic : MonoBehaviour
                     popup.collectiblePopup.SetActive(value);
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("Collectibles", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("Collectibles", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -412,7 +412,7 @@ public class Graphic : MonoBehaviour
                     popup.skillBuilderPopup.SetActive(value);
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("SkillBuilder", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("SkillBuilder", Database.instance.FirstOpen());
                     }
                 }
                 break;
@@ -422,7 +422,7 @@ public class Graphic : MonoBehaviour
                     popup.dailyMissionPopup.SetActive(value);
                     if (value)
                     {
-                        Tracking.instance.SeasionAction("DailyMission", Database.instance.FirstOpen());
+                        Tracking.instance.SessionAction("DailyMission", Database.instance.FirstOpen());
                     }
                 }
                 break;

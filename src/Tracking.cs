@@ -35,7 +35,7 @@ public class Tracking : MonoBehaviour
         Send("AdsRevenue", placement + " (ads shown: " + AdsCount + ")");
     }
 
-    public void SeasionAction(string action, int firstOpen)
+    public void SessionAction(string action, int firstOpen)
     {
         Send("SeasionAction", action + (firstOpen == 1 ? " (first open)" : string.Empty));
     }
