@@ -54,8 +54,8 @@ public class Graphic : MonoBehaviour
     private void Start()
     {
         //Suscribe events for musictoggle.
-        Sound.instance.onMuteMusic = (this.MusicButtonDisplay);
-        Sound.instance.onMuteSound = (this.SoundButtonDisplay);
+        Sound.instance.onMuteMusic = MusicButtonDisplay;
+        Sound.instance.onMuteSound = SoundButtonDisplay;
     }
 
     private void OnEnable()
