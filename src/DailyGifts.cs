@@ -9,8 +9,8 @@ public class DailyGifts : MonoBehaviour
     #region Privates Variables
 
     private int dailyGift;
-    private bool collected;
-    private bool showRating;
+    private bool collectable;
+    private bool ratingShown;
     private DateTime current;
     private DateTime lastGift;
 
@@ -55,20 +55,20 @@ public class DailyGifts : MonoBehaviour
             dailyButton.SetActive(true);
             current = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
             current = current.AddSeconds(Convert.ToDouble(www.text)).ToLocalTime();
-            collected = current.Date != lastGift.Date;
-            if (collected && dailyGift == 7)
+            collectable = current.Date != lastGift.Date;
+            if (collectable && dailyGift == 7)
             {
                 dailyGift = 0;
             }
-            currentDay.anchoredPosition=daysItem[collected ? dailyGift : dailyGift - 1].GetComponent<RectTransform>().anchoredPosition;
-           currentDay.sizeDelta= daysItem[collected ? dailyGift : dailyGift - 1].GetComponent<RectTransform>().sizeDelta + new Vector2(10, 10);
-            giftAnimation.wrapMode = collected ? WrapMode.Loop : WrapMode.Once;
+            currentDay.anchoredPosition=daysItem[collectable ? dailyGift : dailyGift - 1].GetComponent<RectTransform>().anchoredPosition;
+           currentDay.sizeDelta= daysItem[collectable ? dailyGift : dailyGift - 1].GetComponent<RectTransform>().sizeDelta + new Vector2(10, 10);
+            giftAnimation.wrapMode = collectable ? WrapMode.Loop : WrapMode.Once;
         }
     } 
 
     public void DailyGiftDisplay()
     {
-        collectButton.interactable = collected;
+        collectButton.interactable = collectable;
 
         for (int i = 0; i < daysItem.Length; i++)
         {
@@ -118,9 +118,9 @@ public class DailyGifts : MonoBehaviour
 
     public void CollectGift()
     {
-        collected = false;
+        collectable = false;
 
-        collectButton.interactable = collected;
+        collectButton.interactable = collectable;
 
         daysItem[dailyGift].transform.GetChild(daysItem[dailyGift].transform.childCount - 1).gameObject.SetActive(true);
 
@@ -176,9 +176,9 @@ public class DailyGifts : MonoBehaviour
     {
         graphic.ShowPopup(false, Graphic.Dialog.DailyGift);
 
-        if (dailyGift == 3 && rating.Rated == 0 && !showRating || dailyGift == 7 && rating.Rated == 0 && !showRating)
+        if (dailyGift == 3 && rating.Rated == 0 && !ratingShown || dailyGift == 7 && rating.Rated == 0 && !ratingShown)
         {
-            showRating = true;
+            ratingShown = true;
             graphic.ShowPopup(true, Graphic.Dialog.Rating);
         }
     }
