@@ -2,10 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-#pragma warning disable 0168 // variable declared but not used.
-#pragma warning disable 0219 // variable assigned but not used.
-#pragma warning disable 0414 // private field assigned but not used.
-
 public class SkillBuilder : MonoBehaviour
 {
     public static SkillBuilder instance;
