@@ -182,30 +182,27 @@ public class Gacha : MonoBehaviour
 
     private void CardItemDisplay()
     {
-        ManagerCard cache = null;
-        int total;
-
         for (int i = 0; i < properties.Length; i++)
         {
             if (i < managerCards.Count)
             {
                 properties[i].cardCount.text = "+" + managerCards[i].addCard;
-                cache = Manager.instance.Cards.Find(target => target.skill == managerCards[i].skill);
-                total = Array.Find(setting.superManagerConfig.superManagerCard, target => target.level == cache.level + 1).cards;
+                ManagerCard card = Manager.instance.Cards.Find(target => target.skill == managerCards[i].skill);
+                int total = Array.Find(setting.superManagerConfig.superManagerCard, target => target.level == card.level + 1).cards;
 
-                properties[i].cardLevel.text = "Level " + cache.level;
-                properties[i].levelUp.SetActive((cache.addCard > cache.leftCard) && cache.level < setting.superManagerConfig.maxLevel);
+                properties[i].cardLevel.text = "Level " + card.level;
+                properties[i].levelUp.SetActive((card.addCard > card.leftCard) && card.level < setting.superManagerConfig.maxLevel);
 
-                if (cache.level == setting.superManagerConfig.maxLevel)
+                if (card.level == setting.superManagerConfig.maxLevel)
                 {
                     properties[i].cardProcess.text = "Max";
                     properties[i].rect.sizeDelta = new Vector2(100f, 28f);
                 }
                 else
                 {
-                    properties[i].cardProcess.text = cache.leftCard + "/" + total;
+                    properties[i].cardProcess.text = card.leftCard + "/" + total;
 
-                    float result = 100f * ((float)cache.leftCard / (float)total);
+                    float result = 100f * ((float)card.leftCard / (float)total);
 
                     if (result == 0f)
                         properties[i].rect.sizeDelta = new Vector2(0f, 28f);
