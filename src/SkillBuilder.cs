@@ -24,7 +24,7 @@ public class SkillBuilder : MonoBehaviour
     [SerializeField] private SkillTree[] skillTree;
 
     private Animation[] animations;
-    private string temp = string.Empty;
+    private string skillLabel = string.Empty;
     private string animateClip = "Open Prestige Tower";
     private string buildingPreview = "Building Preview";
     private string buildingDefault = "Building Default";
@@ -105,37 +105,37 @@ public class SkillBuilder : MonoBehaviour
             switch (skillTree[i].skillTYPE)
             {
                 case SkillTYPE.MinerSkin:
-                    temp = mineShaftTotalExtraction;
+                    skillLabel = mineShaftTotalExtraction;
                     break;
                 case SkillTYPE.AdsBoostTime:
-                    temp = boostIncomeDuration;
+                    skillLabel = boostIncomeDuration;
                     break;
                 case SkillTYPE.AdsBoostBonus:
-                    temp = boostIncomeBonus;
+                    skillLabel = boostIncomeBonus;
                     break;
                 case SkillTYPE.ProductionAllMine:
-                    temp = productionAllMine;
+                    skillLabel = productionAllMine;
                     break;
                 case SkillTYPE.AssistantSkin:
-                    temp = elevatorTotalTransportation;
+                    skillLabel = elevatorTotalTransportation;
                     break;
                 case SkillTYPE.ManagerBoostTime:
-                    temp = managerBoostDuration;
+                    skillLabel = managerBoostDuration;
                     break;
                 case SkillTYPE.TransporterSkin:
-                    temp = warehouseTotalTransportation;
+                    skillLabel = warehouseTotalTransportation;
                     break;
                 case SkillTYPE.MaximumAdsBoostTime:
-                    temp = maximiumBoostImcomeDuration;
+                    skillLabel = maximiumBoostImcomeDuration;
                     break;
             }
             if (skillTree[i].skillTYPE == SkillTYPE.MinerSkin || skillTree[i].skillTYPE == SkillTYPE.AssistantSkin || skillTree[i].skillTYPE == SkillTYPE.TransporterSkin)
             {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = temp + skillTree[i].effective.ToString();
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = skillLabel + skillTree[i].effective.ToString();
             }
             else
             {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = temp + skillTree[i].effective.ToString() + "%";
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = skillLabel + skillTree[i].effective.ToString() + "%";
             }
             floors[i].GetComponent<Image>().fillAmount = properties.lastSkill > i ? 1 : 0;
             floors[i].transform.GetChild(1).gameObject.SetActive(properties.lastSkill <= i);
