@@ -207,8 +207,8 @@ public class SkillBuilder : MonoBehaviour
     IEnumerator BuildAnimate()
     {
         floors[properties.lastSkill - 1].transform.GetChild(1).gameObject.SetActive(false);
-        SkillTYPE SkillTYPE = skillTree[properties.lastSkill - 1].skillTYPE;
-        if (SkillTYPE == SkillTYPE.MinerSkin || SkillTYPE == SkillTYPE.AssistantSkin || SkillTYPE == SkillTYPE.TransporterSkin)
+        SkillTYPE skillTYPE = skillTree[properties.lastSkill - 1].skillTYPE;
+        if (skillTYPE == SkillTYPE.MinerSkin || skillTYPE == SkillTYPE.AssistantSkin || skillTYPE == SkillTYPE.TransporterSkin)
         {
             Instantiate(buildFXSpecial, floors[properties.lastSkill - 1].transform.position, Quaternion.identity);
         }
