@@ -268,10 +268,9 @@ public class SkillBuilder : MonoBehaviour
     IEnumerator Shake()
     {
         var time = shakeTime;
-        var point = Vector3.zero;
         while (time > 0)
         {
-            point = Random.insideUnitSphere * shakeAmount;
+            var point = Random.insideUnitSphere * shakeAmount;
             scrollView.position = shakeCenter + new Vector3(point.x, point.y, 0);
             time -= Time.deltaTime;
             yield return null;
