@@ -16,8 +16,7 @@ public class MineralSpark : MonoBehaviour
             Animation[] animation = goldSpark[index].GetComponentsInChildren<Animation>(true);
             for (int i = 0; i < animation.Length; i++)
             {
-                float delayTime = Random.Range(0f, 1f);
-                yield return new WaitForSeconds(delayTime);
+                yield return new WaitForSeconds(Random.Range(0f, 1f));
                 animation[i].gameObject.SetActive(true);
             }
         }
