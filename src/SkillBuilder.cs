@@ -2,10 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-#pragma warning disable 0168 // variable declared but not used.
-#pragma warning disable 0219 // variable assigned but not used.
-#pragma warning disable 0414 // private field assigned but not used.
-
 public class SkillBuilder : MonoBehaviour
 {
     public static SkillBuilder instance;
@@ -28,7 +24,7 @@ public class SkillBuilder : MonoBehaviour
     [SerializeField] private SkillTree[] skillTree;
 
     private Animation[] animations;
-    private string temp = string.Empty;
+    private string skillLabel = string.Empty;
     private string animateClip = "Open Prestige Tower";
     private string buildingPreview = "Building Preview";
     private string buildingDefault = "Building Default";
@@ -109,37 +105,37 @@ public class SkillBuilder : MonoBehaviour
             switch (skillTree[i].skillTYPE)
             {
                 case SkillTYPE.MinerSkin:
-                    temp = mineShaftTotalExtraction;
+                    skillLabel = mineShaftTotalExtraction;
                     break;
                 case SkillTYPE.AdsBoostTime:
-                    temp = boostIncomeDuration;
+                    skillLabel = boostIncomeDuration;
                     break;
                 case SkillTYPE.AdsBoostBonus:
-                    temp = boostIncomeBonus;
+                    skillLabel = boostIncomeBonus;
                     break;
                 case SkillTYPE.ProductionAllMine:
-                    temp = productionAllMine;
+                    skillLabel = productionAllMine;
                     break;
                 case SkillTYPE.AssistantSkin:
-                    temp = elevatorTotalTransportation;
+                    skillLabel = elevatorTotalTransportation;
                     break;
                 case SkillTYPE.ManagerBoostTime:
-                    temp = managerBoostDuration;
+                    skillLabel = managerBoostDuration;
                     break;
                 case SkillTYPE.TransporterSkin:
-                    temp = warehouseTotalTransportation;
+                    skillLabel = warehouseTotalTransportation;
                     break;
                 case SkillTYPE.MaximumAdsBoostTime:
-                    temp = maximiumBoostImcomeDuration;
+                    skillLabel = maximiumBoostImcomeDuration;
                     break;
             }
             if (skillTree[i].skillTYPE == SkillTYPE.MinerSkin || skillTree[i].skillTYPE == SkillTYPE.AssistantSkin || skillTree[i].skillTYPE == SkillTYPE.TransporterSkin)
             {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = temp + skillTree[i].effective.ToString();
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = skillLabel + skillTree[i].effective.ToString();
             }
             else
             {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = temp + skillTree[i].effective.ToString() + "%";
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = skillLabel + skillTree[i].effective.ToString() + "%";
             }
             floors[i].GetComponent<Image>().fillAmount = properties.lastSkill > i ? 1 : 0;
             floors[i].transform.GetChild(1).gameObject.SetActive(properties.lastSkill <= i);
@@ -211,8 +207,8 @@ public class SkillBuilder : MonoBehaviour
     IEnumerator BuildAnimate()
     {
         floors[properties.lastSkill - 1].transform.GetChild(1).gameObject.SetActive(false);
-        SkillTYPE SkillTYPE = skillTree[properties.lastSkill - 1].skillTYPE;
-        if (SkillTYPE == SkillTYPE.MinerSkin || SkillTYPE == SkillTYPE.AssistantSkin || SkillTYPE == SkillTYPE.TransporterSkin)
+        SkillTYPE skillTYPE = skillTree[properties.lastSkill - 1].skillTYPE;
+        if (skillTYPE == SkillTYPE.MinerSkin || skillTYPE == SkillTYPE.AssistantSkin || skillTYPE == SkillTYPE.TransporterSkin)
         {
             Instantiate(buildFXSpecial, floors[properties.lastSkill - 1].transform.position, Quaternion.identity);
         }
@@ -272,10 +268,9 @@ public class SkillBuilder : MonoBehaviour
     IEnumerator Shake()
     {
         var time = shakeTime;
-        var point = Vector3.zero;
         while (time > 0)
         {
-            point = Random.insideUnitSphere * shakeAmount;
+            var point = Random.insideUnitSphere * shakeAmount;
             scrollView.position = shakeCenter + new Vector3(point.x, point.y, 0);
             time -= Time.deltaTime;
             yield return null;
