@@ -202,7 +202,7 @@ public class Gacha : MonoBehaviour
                 {
                     properties[i].cardProcess.text = card.leftCard + "/" + total;
 
-                    float result = 100f * ((float)card.leftCard / (float)total);
+                    float result = 100f * ((float)card.leftCard / total);
 
                     if (result == 0f)
                         properties[i].rect.sizeDelta = new Vector2(0f, 28f);
