@@ -175,21 +175,21 @@ public class _Events : MonoBehaviour
         {
             if (targetFloorGroup == i && mineShafts.Count == data.fenceIndex)
             {
-                if (!this.data.fence.locked)
+                if (!data.fence.locked)
                     return;
 
-                _EventFence.Properties data = this.data.fence;
+                _EventFence.Properties fence = data.fence;
 
-                if(this.data.fence.process && !this.data.fence.unlock)
+                if(data.fence.process && !data.fence.unlock)
                 {
-                    data.remaining -= Utilities.GetOfflineTime(this.data.offline);
-                    if(data.remaining < 0)
+                    fence.remaining -= Utilities.GetOfflineTime(data.offline);
+                    if(fence.remaining < 0)
                     {
-                        data.remaining = 0;
+                        fence.remaining = 0;
                     }
                 }
 
-                fenceGroup[i].Property = data;
+                fenceGroup[i].Property = fence;
 
                 fenceGroup[i].Initialize();
             }
@@ -240,10 +240,10 @@ public class _Events : MonoBehaviour
 
     private void LoadBoost()
     {
-        int t = Utilities.GetOfflineTime(data.offline);
+        int offlineTime = Utilities.GetOfflineTime(data.offline);
         int remaining = data.adsBoostRemaining;
 
-        remaining -= t;
+        remaining -= offlineTime;
 
         if (remaining < 0)
         {
@@ -404,15 +404,15 @@ public class _Events : MonoBehaviour
                     totalExtraction += mineShafts[i].Property.totalExtraction;
             }
 
-            double dailyIncome = totalExtraction;
+            double income = totalExtraction;
 
-            if (dailyIncome > elevator.Property.totalTransportation)
-                dailyIncome = elevator.Property.totalTransportation;
+            if (income > elevator.Property.totalTransportation)
+                income = elevator.Property.totalTransportation;
 
-            if (dailyIncome > warehouse.Property.totalTransportation)
-                dailyIncome = warehouse.Property.totalTransportation;
+            if (income > warehouse.Property.totalTransportation)
+                income = warehouse.Property.totalTransportation;
 
-            idleCash = (Math.Round((dailyIncome / 100) * configuration.general.idleCashRate));
+            idleCash = (Math.Round((income / 100) * configuration.general.idleCashRate));
         }
         else
         {
@@ -499,9 +499,9 @@ public class _Events : MonoBehaviour
 
         float height = configuration.mineShaft.mineShaftOffset * mineShafts.Count;
 
-        double performanceLoadTime = _EventSystem.instance.GetTotalPerformance(1, height, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
+        double totalTransportation = _EventSystem.instance.GetTotalPerformance(1, height, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
 
-        elevator.UpdateCable(performanceLoadTime);
+        elevator.UpdateCable(totalTransportation);
 
         Sound.instance.Play("Explosion");
 
@@ -745,25 +745,25 @@ public class _Events : MonoBehaviour
 
     public Profile GetManagerProfile(Position position, bool noJunior = false)
     {
-        int i = 0;
+        int recruitment = 0;
 
         switch (position)
         {
             case Position.MineShaft:
 
-                i = data.mineShaftRecruitment;
+                recruitment = data.mineShaftRecruitment;
                 data.mineShaftRecruitment += 1;
 
                 break;
             case Position.Elevator:
 
-                i = data.elevatorRecruitment;
+                recruitment = data.elevatorRecruitment;
                 data.elevatorRecruitment += 1;
 
                 break;
             case Position.Warehouse:
 
-                i = data.warehouseRecruitment;
+                recruitment = data.warehouseRecruitment;
                 data.warehouseRecruitment += 1;
 
                 break;
@@ -774,7 +774,7 @@ public class _Events : MonoBehaviour
 
         if (!noJunior)
         {
-            double price = system.GetManagerPrice(i, position);
+            double price = system.GetManagerPrice(recruitment, position);
             SetCash(-price);
 
             return system.GetManagerProfile(position, price);
