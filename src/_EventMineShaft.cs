@@ -267,13 +267,10 @@ public class _EventMineShaft : MonoBehaviour
 
     private void SetMiners(int miners)
     {
-        GameObject miner = null;
-        Vector3 position = Vector3.zero;
-
         for (int i = minerList.Count; i < miners; i++)
         {
-            position = gatheringPoint.position + (Vector3.right * i * minerOffset);
-            miner = Instantiate(minerPrefab, position, Quaternion.identity);
+            Vector3 position = gatheringPoint.position + (Vector3.right * i * minerOffset);
+            GameObject miner = Instantiate(minerPrefab, position, Quaternion.identity);
             minerList.Add(miner.GetComponent<_EventMiner>());
             miner.transform.parent = mineShaftGroup;
 

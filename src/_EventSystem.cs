@@ -198,12 +198,11 @@ public class _EventSystem : MonoBehaviour
         cacheProfile.price = price;
 
         int maxWeight = 0;
-        int random = 0;
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
             maxWeight += configuration.experienceRate[i].rate;
 
-        random = UnityEngine.Random.Range(0, maxWeight);
+        int random = UnityEngine.Random.Range(0, maxWeight);
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
         {

@@ -259,11 +259,9 @@ public class _Events : MonoBehaviour
     {
         mineShafts = new List<_EventMineShaft>();
 
-        Vector3 position = Vector3.zero;
-
         for (int i = 0; i < data.mineShaft.Count; i++)
         {
-            position = barrier.position + (Vector3.down * configuration.mineShaft.mineShaftOffset * i);
+            Vector3 position = barrier.position + (Vector3.down * configuration.mineShaft.mineShaftOffset * i);
 
             GameObject targetMineShaft = Instantiate(mineShaftPrefab, position, Quaternion.identity);
 
