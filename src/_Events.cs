@@ -410,7 +410,7 @@ public class _Events : MonoBehaviour
             if (income > warehouse.Property.totalTransportation)
                 income = warehouse.Property.totalTransportation;
 
-            idleCash = (Math.Round((income / 100) * configuration.general.idleCashRate));
+            idleCash = Math.Round((income / 100) * configuration.general.idleCashRate);
         }
         else
         {
