@@ -546,7 +546,7 @@ public class _EventGraphic : MonoBehaviour
         elevatorPopup.load.text = Utilities.ConvertCash(current.load);
         elevatorPopup.bonusLoad.text = "+" + Utilities.ConvertCash(upgrade.load - current.load);
         elevatorPopup.movementSpeed.text = current.movementSpeed.ToString();
-        elevatorPopup.bonusMovementSpeed.text = "+" + Math.Round((double)(upgrade.movementSpeed - current.movementSpeed), 2).ToString();
+        elevatorPopup.bonusMovementSpeed.text = "+" + Math.Round(upgrade.movementSpeed - current.movementSpeed, 2).ToString();
         elevatorPopup.loadingSpeed.text = Utilities.ConvertCash(current.loadingSpeed) + "/s";
         elevatorPopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash(upgrade.loadingSpeed - current.loadingSpeed);
         elevatorPopup.totalTransportation.text = Utilities.ConvertCash(current.totalTransportation) + "/s";
