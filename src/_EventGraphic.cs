@@ -380,14 +380,14 @@ public class _EventGraphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 vector = mineShaftPopup.levelSlideInner.sizeDelta;
-                    vector.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
-                    vector.x = Mathf.Clamp(vector.x, 36.0f, 300.0f);
-                    mineShaftPopup.levelSlideInner.sizeDelta = vector;
-                    Vector2 value = mineShaftPopup.levelSlideOuter.sizeDelta;
-                    value.x = (current - last) * 1.0f / (next - last) * 300.0f;
-                    value.x = Mathf.Clamp(value.x, 36.0f, 300.0f);
-                    mineShaftPopup.levelSlideOuter.sizeDelta = value;
+                    Vector2 innerSize = mineShaftPopup.levelSlideInner.sizeDelta;
+                    innerSize.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
+                    innerSize.x = Mathf.Clamp(innerSize.x, 36.0f, 300.0f);
+                    mineShaftPopup.levelSlideInner.sizeDelta = innerSize;
+                    Vector2 outerSize = mineShaftPopup.levelSlideOuter.sizeDelta;
+                    outerSize.x = (current - last) * 1.0f / (next - last) * 300.0f;
+                    outerSize.x = Mathf.Clamp(outerSize.x, 36.0f, 300.0f);
+                    mineShaftPopup.levelSlideOuter.sizeDelta = outerSize;
                 }
                 break;
             case Position.Elevator:
@@ -398,14 +398,14 @@ public class _EventGraphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 vector = elevatorPopup.levelSlideInner.sizeDelta;
-                    vector.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
-                    vector.x = Mathf.Clamp(vector.x, 36.0f, 300.0f);
-                    elevatorPopup.levelSlideInner.sizeDelta = vector;
-                    Vector2 value = elevatorPopup.levelSlideOuter.sizeDelta;
-                    value.x = (current - last) * 1.0f / (next - last) * 300.0f;
-                    value.x = Mathf.Clamp(value.x, 36.0f, 300.0f);
-                    elevatorPopup.levelSlideOuter.sizeDelta = value;
+                    Vector2 innerSize = elevatorPopup.levelSlideInner.sizeDelta;
+                    innerSize.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
+                    innerSize.x = Mathf.Clamp(innerSize.x, 36.0f, 300.0f);
+                    elevatorPopup.levelSlideInner.sizeDelta = innerSize;
+                    Vector2 outerSize = elevatorPopup.levelSlideOuter.sizeDelta;
+                    outerSize.x = (current - last) * 1.0f / (next - last) * 300.0f;
+                    outerSize.x = Mathf.Clamp(outerSize.x, 36.0f, 300.0f);
+                    elevatorPopup.levelSlideOuter.sizeDelta = outerSize;
                 }
                 break;
             case Position.Warehouse:
@@ -416,14 +416,14 @@ public class _EventGraphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 vector = warehousePopup.levelSlideInner.sizeDelta;
-                    vector.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
-                    vector.x = Mathf.Clamp(vector.x, 36.0f, 300.0f);
-                    warehousePopup.levelSlideInner.sizeDelta = vector;
-                    Vector2 value = warehousePopup.levelSlideOuter.sizeDelta;
-                    value.x = (current - last) * 1.0f / (next - last) * 300.0f;
-                    value.x = Mathf.Clamp(value.x, 36.0f, 300.0f);
-                    warehousePopup.levelSlideOuter.sizeDelta = value;
+                    Vector2 innerSize = warehousePopup.levelSlideInner.sizeDelta;
+                    innerSize.x = (current + step - last) * 1.0f / (next - last) * 300.0f;
+                    innerSize.x = Mathf.Clamp(innerSize.x, 36.0f, 300.0f);
+                    warehousePopup.levelSlideInner.sizeDelta = innerSize;
+                    Vector2 outerSize = warehousePopup.levelSlideOuter.sizeDelta;
+                    outerSize.x = (current - last) * 1.0f / (next - last) * 300.0f;
+                    outerSize.x = Mathf.Clamp(outerSize.x, 36.0f, 300.0f);
+                    warehousePopup.levelSlideOuter.sizeDelta = outerSize;
                 }
                 break;
         }
