@@ -77,15 +77,15 @@ public class _EventBoost : MonoBehaviour
         boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(boostTime);
         boostEffectiveBonus.text = "x" + adsBoostEffective.ToString() + " income";
         float previewBuffer = (adsBoostRemaining + adsBoostBonusTime);
-        float scale1 = Mathf.Clamp(previewBuffer, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
-        Vector2 size1 = fillBarInner.sizeDelta;
-        size1.x = Mathf.Clamp(380 * scale1, 25f, 380);
-        fillBarInner.sizeDelta = size1;
+        float innerScale = Mathf.Clamp(previewBuffer, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
+        Vector2 innerSize = fillBarInner.sizeDelta;
+        innerSize.x = Mathf.Clamp(380 * innerScale, 25f, 380);
+        fillBarInner.sizeDelta = innerSize;
 
-        float scale2 = (adsBoostRemaining / (float)adsBoostMaxDuration);
-        Vector2 size2 = fillBarOuter.sizeDelta;
-        size2.x = Mathf.Clamp(380 * scale2, 25f, 380);
-        fillBarOuter.sizeDelta = size2;
+        float outerScale = (adsBoostRemaining / (float)adsBoostMaxDuration);
+        Vector2 outerSize = fillBarOuter.sizeDelta;
+        outerSize.x = Mathf.Clamp(380 * outerScale, 25f, 380);
+        fillBarOuter.sizeDelta = outerSize;
     }
 
     void AdsBoostRemainingDisplay()
