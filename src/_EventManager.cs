@@ -116,8 +116,8 @@ public class _EventManager : MonoBehaviour
 
         if (cache.Count > 0)
         {
-            for (int a = 0; a < cache.Count; a++)
-                CreateProfile(unassignContent.transform, cache[a]);
+            for (int i = 0; i < cache.Count; i++)
+                CreateProfile(unassignContent.transform, cache[i]);
         }
         
         _Events.instance.CheckHireManager();
@@ -138,8 +138,8 @@ public class _EventManager : MonoBehaviour
 
         if (cache.Count > 0)
         {
-            for (int a = 0; a < cache.Count; a++)
-                CreateProfile(unassignContent.transform, cache[a]);
+            for (int i = 0; i < cache.Count; i++)
+                CreateProfile(unassignContent.transform, cache[i]);
         }
 
         _Events.instance.CheckHireManager();
@@ -160,8 +160,8 @@ public class _EventManager : MonoBehaviour
 
         if (cache.Count > 0)
         {
-            for (int a = 0; a < cache.Count; a++)
-                CreateProfile(unassignContent.transform, cache[a]);
+            for (int i = 0; i < cache.Count; i++)
+                CreateProfile(unassignContent.transform, cache[i]);
         }
 
         _Events.instance.CheckHireManager();
@@ -428,10 +428,10 @@ public class _EventManager : MonoBehaviour
 
     public void CloseManagerPopup()
     {
-        for (int a = 0; a < pools.Count; a++)
+        for (int i = 0; i < pools.Count; i++)
         {
-            pools[a].GetComponent<RectTransform>().SetParent(profileItemPool);
-            pools[a].SetActive(false);
+            pools[i].GetComponent<RectTransform>().SetParent(profileItemPool);
+            pools[i].SetActive(false);
         }
 
         if (mineShaftManagerDisplay)
@@ -461,12 +461,12 @@ public class _EventManager : MonoBehaviour
         overviews[overviews.Count - 1].Initialize(warehouse.Profiles, Position.Warehouse, warehouse.Property.totalTransportation, warehouse.Property.level);
 
         mineShafts = _Events.instance.MineShafts;
-        for (int a = 0; a < mineShafts.Count; a++)
+        for (int i = 0; i < mineShafts.Count; i++)
         {
             item = Instantiate(overviewItem, overviewContent);
             overviews.Add(item.GetComponent<_EventOverviewItem>());
-            overviews[overviews.Count - 1].Initialize(mineShafts[a].Profiles, Position.MineShaft, mineShafts[a].Property.totalExtraction, mineShafts[a].Property.level);
-            totalExtraction += mineShafts[a].Property.totalExtraction;
+            overviews[overviews.Count - 1].Initialize(mineShafts[i].Profiles, Position.MineShaft, mineShafts[i].Property.totalExtraction, mineShafts[i].Property.level);
+            totalExtraction += mineShafts[i].Property.totalExtraction;
         }
 
         totalExtractionLabel.text = Utilities.ConvertCash(totalExtraction) + "/s";
@@ -485,8 +485,8 @@ public class _EventManager : MonoBehaviour
             totalActive++;
 
         mineShafts = _Events.instance.MineShafts;
-        for (int a = 0; a < mineShafts.Count; a++)
-            if (mineShafts[a].Profiles != null && mineShafts[a].Profiles.cooldownRemaining == 0 && mineShafts[a].Profiles.maintainRemaining == 0)
+        for (int i = 0; i < mineShafts.Count; i++)
+            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0)
                 totalActive++;
 
         activeButton.interactable = totalActive > 0;
@@ -496,8 +496,8 @@ public class _EventManager : MonoBehaviour
     {
         activeButton.interactable = false;
 
-        for (int a = 0; a < overviews.Count; a++)
-            overviews[a].Active();
+        for (int i = 0; i < overviews.Count; i++)
+            overviews[i].Active();
 
         if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0) 
             elevator.ManagerSkill();
@@ -505,9 +505,9 @@ public class _EventManager : MonoBehaviour
         if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0)
             warehouse.ManagerSkill();
 
-        for (int a = 0; a < mineShafts.Count; a++)
-            if (mineShafts[a].Profiles != null && mineShafts[a].Profiles.cooldownRemaining == 0 && mineShafts[a].Profiles.maintainRemaining == 0) 
-                mineShafts[a].ManagerSkill();
+        for (int i = 0; i < mineShafts.Count; i++)
+            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0) 
+                mineShafts[i].ManagerSkill();
     }
 
     public void CloseOverview()
