@@ -343,7 +343,7 @@ public class _Events : MonoBehaviour
         }
     }
 
-    private void DoubeIdleCash()
+    private void DoubleIdleCash()
     {
         offlineCashFactor = 2;
         graphic.OfflineCashDisplay(offlineCash * offlineCashFactor);
@@ -1064,7 +1064,7 @@ public class _Events : MonoBehaviour
     {
         if (type == 14)
         {
-            DoubeIdleCash();
+            DoubleIdleCash();
 
             Tracking.instance.AdsRevenue("DoubleOfflineCash");
         }
