@@ -188,7 +188,7 @@ public class _Controller : MonoBehaviour
             return;
         }
 
-        Vector3 targetPosition = Vector3.zero;
+        Vector3 targetPosition;
 
         if (mineShafts.Count == 0)
         {
@@ -206,12 +206,10 @@ public class _Controller : MonoBehaviour
 
         float conveyorBeltDistance = mineShafts[mineShafts.Count - 1].ExploitedPoint.x - mineShafts[mineShafts.Count - 1].GatheringPoint.x;
 
-        _MineShaft.Properties properties = _System.instance.GetMineShaftProperties(conveyorBeltDistance, mineShafts.Count - 1);
-
-        mineShafts[mineShafts.Count - 1].Property = properties;
+        mineShafts[mineShafts.Count - 1].Property = _System.instance.GetMineShaftProperties(conveyorBeltDistance, mineShafts.Count - 1);
         mineShafts[mineShafts.Count - 1].Initialize();
 
-        var distance = (configuration.mineShaft.mineShaftOffset * mineShafts.Count);
+        var distance = configuration.mineShaft.mineShaftOffset * mineShafts.Count;
         var totalPerformance = _System.instance.GetTotalPerformance(1, distance, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
 
         elevator.UpdateCable(totalPerformance);
@@ -236,7 +234,7 @@ public class _Controller : MonoBehaviour
         {
             var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, mineShafts[i].Property.level, mineShafts[i].Boosts.upgradeCost, Position.MineShaft, mineShafts[i].Property.floor);
             var minLevelUpgrade = _System.instance.GetUpgradePrice(mineShafts[i].Property.level, 1, Position.MineShaft, mineShafts[i].Property.floor);
-            minLevelUpgrade -= (minLevelUpgrade / 100) * (mineShafts[i].Boosts.upgradeCost);
+            minLevelUpgrade -= (minLevelUpgrade / 100) * mineShafts[i].Boosts.upgradeCost;
             mineShafts[i].CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
         }
 
@@ -250,7 +248,7 @@ public class _Controller : MonoBehaviour
     {
         var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, elevator.Property.level, elevator.Boosts.upgradeCost, Position.Elevator);
         var minLevelUpgrade = _System.instance.GetUpgradePrice(elevator.Property.level, 1, Position.Elevator);
-        minLevelUpgrade -= (minLevelUpgrade / 100) * (elevator.Boosts.upgradeCost);
+        minLevelUpgrade -= (minLevelUpgrade / 100) * elevator.Boosts.upgradeCost;
         elevator.CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
 
         if (elevatorPropertyDisplay == true)
@@ -263,7 +261,7 @@ public class _Controller : MonoBehaviour
     {
         var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, warehouse.Property.level, warehouse.Boosts.upgradeCost, Position.Warehouse);
         var minLevelUpgrade = _System.instance.GetUpgradePrice(warehouse.Property.level, 1, Position.Warehouse);
-        minLevelUpgrade -= (minLevelUpgrade / 100) * (warehouse.Boosts.upgradeCost);
+        minLevelUpgrade -= (minLevelUpgrade / 100) * warehouse.Boosts.upgradeCost;
         warehouse.CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
 
         if (warehousePropertyDisplay == true)
@@ -301,7 +299,7 @@ public class _Controller : MonoBehaviour
     public void UpgradeElevator()
     {
         double expense = _System.instance.GetUpgradePrice(elevator.Property.level, targetUpgradeStep, Position.Elevator);
-        expense -= (expense / 100) * (elevator.Boosts.upgradeCost);
+        expense -= (expense / 100) * elevator.Boosts.upgradeCost;
 
         if (cash < expense)
         {
@@ -319,15 +317,14 @@ public class _Controller : MonoBehaviour
     public void UpgradeMineShaft()
     {
         double expense = _System.instance.GetUpgradePrice(targetMineShaft.Property.level, targetUpgradeStep, Position.MineShaft, targetMineShaft.Property.floor);
-        expense -= (expense / 100) * (targetMineShaft.Boosts.upgradeCost);
+        expense -= (expense / 100) * targetMineShaft.Boosts.upgradeCost;
 
         if (cash < expense)
         {
             return;
         }
 
-        var position = targetMineShaft.Distance;
-        targetMineShaft.Upgrade(_System.instance.GetMineShaftProperties(position, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep));
+        targetMineShaft.Upgrade(_System.instance.GetMineShaftProperties(targetMineShaft.Distance, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep));
 
         SetCash(-expense);
         MineShaftPropertiesDisplay(targetMineShaft);
@@ -392,15 +389,14 @@ public class _Controller : MonoBehaviour
     public void UpgradeWarehouse()
     {
         double expense = _System.instance.GetUpgradePrice(warehouse.Property.level, targetUpgradeStep, Position.Warehouse);
-        expense -= (expense / 100) * (warehouse.Boosts.upgradeCost);
+        expense -= (expense / 100) * warehouse.Boosts.upgradeCost;
 
         if (cash < expense)
         {
             return;
         }
 
-        var position = warehouse.Distance;
-        warehouse.Upgrade(_System.instance.GetWarehouseProperties(position, warehouse.Property.level + targetUpgradeStep));
+        warehouse.Upgrade(_System.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep));
 
         SetCash(-expense);
         WarehousePropertiesDisplay();
@@ -421,14 +417,13 @@ public class _Controller : MonoBehaviour
             targetUpgradeStep = upgradeWarehouseStep;
         }
 
-        targetUpgradeStep = (Mathf.Clamp(targetUpgradeStep, 1, configuration.warehouse.maxLevel - 1));
+        targetUpgradeStep = Mathf.Clamp(targetUpgradeStep, 1, configuration.warehouse.maxLevel - 1);
 
         double expense = _System.instance.GetUpgradePrice(warehouse.Property.level, targetUpgradeStep, Position.Warehouse);
-        expense -= (expense / 100) * (warehouse.Boosts.upgradeCost);
+        expense -= (expense / 100) * warehouse.Boosts.upgradeCost;
         expense = System.Math.Round(expense);
 
-        var position = warehouse.Distance;
-        _Warehouse.Properties target = _System.instance.GetWarehouseProperties(position, warehouse.Property.level + targetUpgradeStep);
+        _Warehouse.Properties target = _System.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep);
 
         graphic.LevelDisplay(warehouse.Property.level, Position.Warehouse);
         graphic.NextBoostAtLevelDisplay(
@@ -469,10 +464,10 @@ public class _Controller : MonoBehaviour
             targetUpgradeStep = upgradeElevatorStep;
         }
 
-        targetUpgradeStep = (Mathf.Clamp(targetUpgradeStep, 1, configuration.elevator.maxLevel - 1));
+        targetUpgradeStep = Mathf.Clamp(targetUpgradeStep, 1, configuration.elevator.maxLevel - 1);
 
         double expense = _System.instance.GetUpgradePrice(elevator.Property.level, targetUpgradeStep, Position.Elevator);
-        expense -= (expense / 100) * (elevator.Boosts.upgradeCost);
+        expense -= (expense / 100) * elevator.Boosts.upgradeCost;
         expense = System.Math.Round(expense);
 
         _Elevator.Properties target = _System.instance.GetElevatorProperties(configuration.mineShaft.mineShaftOffset * mineShafts.Count, elevator.Property.level + targetUpgradeStep);
@@ -520,14 +515,13 @@ public class _Controller : MonoBehaviour
             targetUpgradeStep = upgradeMineShaftStep;
         }
 
-        targetUpgradeStep = (Mathf.Clamp(targetUpgradeStep, 1, configuration.mineShaft.maxLevel - 1));
+        targetUpgradeStep = Mathf.Clamp(targetUpgradeStep, 1, configuration.mineShaft.maxLevel - 1);
 
         double expense = _System.instance.GetUpgradePrice(mineShaft.Property.level, targetUpgradeStep, Position.MineShaft, mineShaft.Property.floor);
-        expense -= (expense / 100) * (mineShaft.Boosts.upgradeCost);
+        expense -= (expense / 100) * mineShaft.Boosts.upgradeCost;
         expense = System.Math.Round(expense);
 
-        var position = mineShaft.Distance;
-        _MineShaft.Properties target = _System.instance.GetMineShaftProperties(position, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep);
+        _MineShaft.Properties target = _System.instance.GetMineShaftProperties(mineShaft.Distance, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep);
 
         graphic.LevelDisplay(mineShaft.Property.level, Position.MineShaft);
         graphic.NextBoostAtLevelDisplay(
