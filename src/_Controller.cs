@@ -233,9 +233,9 @@ public class _Controller : MonoBehaviour
         for (int i = 0; i < mineShafts.Count; i++)
         {
             var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, mineShafts[i].Property.level, mineShafts[i].Boosts.upgradeCost, Position.MineShaft, mineShafts[i].Property.floor);
-            var minLevelUpgrade = _System.instance.GetUpgradePrice(mineShafts[i].Property.level, 1, Position.MineShaft, mineShafts[i].Property.floor);
-            minLevelUpgrade -= (minLevelUpgrade / 100) * mineShafts[i].Boosts.upgradeCost;
-            mineShafts[i].CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
+            var upgradeCost = _System.instance.GetUpgradePrice(mineShafts[i].Property.level, 1, Position.MineShaft, mineShafts[i].Property.floor);
+            upgradeCost -= (upgradeCost / 100) * mineShafts[i].Boosts.upgradeCost;
+            mineShafts[i].CanUpgrade(upgradeCost <= cash, maxLevelUpgrade);
         }
 
         if (mineShaftPropertyDisplay == true && targetMineShaft != null)
@@ -247,9 +247,9 @@ public class _Controller : MonoBehaviour
     public void CheckUpdateElevator()
     {
         var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, elevator.Property.level, elevator.Boosts.upgradeCost, Position.Elevator);
-        var minLevelUpgrade = _System.instance.GetUpgradePrice(elevator.Property.level, 1, Position.Elevator);
-        minLevelUpgrade -= (minLevelUpgrade / 100) * elevator.Boosts.upgradeCost;
-        elevator.CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
+        var upgradeCost = _System.instance.GetUpgradePrice(elevator.Property.level, 1, Position.Elevator);
+        upgradeCost -= (upgradeCost / 100) * elevator.Boosts.upgradeCost;
+        elevator.CanUpgrade(upgradeCost <= cash, maxLevelUpgrade);
 
         if (elevatorPropertyDisplay == true)
         {
@@ -260,9 +260,9 @@ public class _Controller : MonoBehaviour
     public void CheckUpdateWarehouse()
     {
         var maxLevelUpgrade = _System.instance.GetMaxUpgradeLevel(cash, warehouse.Property.level, warehouse.Boosts.upgradeCost, Position.Warehouse);
-        var minLevelUpgrade = _System.instance.GetUpgradePrice(warehouse.Property.level, 1, Position.Warehouse);
-        minLevelUpgrade -= (minLevelUpgrade / 100) * warehouse.Boosts.upgradeCost;
-        warehouse.CanUpgrade(minLevelUpgrade <= cash, maxLevelUpgrade);
+        var upgradeCost = _System.instance.GetUpgradePrice(warehouse.Property.level, 1, Position.Warehouse);
+        upgradeCost -= (upgradeCost / 100) * warehouse.Boosts.upgradeCost;
+        warehouse.CanUpgrade(upgradeCost <= cash, maxLevelUpgrade);
 
         if (warehousePropertyDisplay == true)
         {
