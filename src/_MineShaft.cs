@@ -7,7 +7,7 @@ using Spine.Unity;
 
 public class _MineShaft : MonoBehaviour
 {
-    [SerializeField]
+    [Serializable]
     public struct MineShaftBoost
     {
         public int upgradeCost;
