@@ -131,7 +131,7 @@ public class _MineShaft : MonoBehaviour
         SetMiners(properties.miners); // Inicia a posição das mineradoras
 
         cashLabel.text = Utilities.ConvertCash(properties.cash); // Converter a quantidade de ouro na mina e apresentar no cashLabel
-        floorLabel.text = ((properties.floor + 1).ToString()); // Informar qual floor da mina
+        floorLabel.text = (properties.floor + 1).ToString(); // Informar qual floor da mina
         levelLabel.text = "Level\n" + properties.level.ToString(); // Converter o level da mina e apresentar no levelLabel
 
         levelButton.onClicked.AddListener(() => { _Controller.instance.MineShaftPropertiesDisplay(this); Sound.instance.Play("Popup");}); // Função para abrir o menu de properties
@@ -326,7 +326,7 @@ public class _MineShaft : MonoBehaviour
         if (managerBoosting != null)
             StopCoroutine(managerBoosting);
 
-        if ((profile.cooldownRemaining == 0 && profile.maintainRemaining == 0))
+        if (profile.cooldownRemaining == 0 && profile.maintainRemaining == 0)
         {
             _Manager.instance.ActiveManager(-1);
         }
@@ -372,15 +372,11 @@ public class _MineShaft : MonoBehaviour
     // Set some miners that robots that mine gold
     void SetMiners(int miners)
     {
-        GameObject miner = null;
-
-        Vector3 position = Vector3.zero;
-
         for (int i = minerList.Count; i < miners; i++)
         {
-            position = gatheringPoint.position + Vector3.right * i * minerOffset;
+            Vector3 position = gatheringPoint.position + Vector3.right * i * minerOffset;
 
-            miner = Instantiate(minerPrefab, position, Quaternion.identity);
+            GameObject miner = Instantiate(minerPrefab, position, Quaternion.identity);
 
             minerList.Add(miner.GetComponent<_Miner>());
 
