@@ -161,7 +161,6 @@ public class _System : MonoBehaviour
     {
         Profile profile = new Profile();
         int maxWeight = 0;
-        int random = 0;
 
         profile.position = position;
         profile.price = price;
@@ -171,7 +170,7 @@ public class _System : MonoBehaviour
             maxWeight += configuration.experienceRate[i].rate;
         }
 
-        random = UnityEngine.Random.Range(0, maxWeight);
+        int random = UnityEngine.Random.Range(0, maxWeight);
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
         {
