@@ -207,17 +207,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 right;
+                    Vector2 size = mineShaftPopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    mineShaftPopup.levelSlideInner.sizeDelta = size;
 
-                    right = mineShaftPopup.levelSlideInner.sizeDelta;
-                    right.x = (float)(current + step - last) / (next - last) * 300;
-                    right.x = Mathf.Clamp(right.x, 36f, 300);
-                    mineShaftPopup.levelSlideInner.sizeDelta = right;
-
-                    right = mineShaftPopup.levelSlideOuter.sizeDelta;
-                    right.x = (float)(current - last) / (next - last) * 300;
-                    right.x = Mathf.Clamp(right.x, 36f, 300);
-                    mineShaftPopup.levelSlideOuter.sizeDelta = right;
+                    size = mineShaftPopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    mineShaftPopup.levelSlideOuter.sizeDelta = size;
                 }
                
                 break;
@@ -229,15 +227,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 left = elevatorPopup.levelSlideInner.sizeDelta;
-                    left.x = (float)(current + step - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    elevatorPopup.levelSlideInner.sizeDelta = left;
+                    Vector2 size = elevatorPopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    elevatorPopup.levelSlideInner.sizeDelta = size;
 
-                    left = elevatorPopup.levelSlideOuter.sizeDelta;
-                    left.x = (float)(current - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    elevatorPopup.levelSlideOuter.sizeDelta = left;
+                    size = elevatorPopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    elevatorPopup.levelSlideOuter.sizeDelta = size;
                 }
                 break;
             case Position.Warehouse:
@@ -248,17 +246,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 left;
+                    Vector2 size = warehousePopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    warehousePopup.levelSlideInner.sizeDelta = size;
 
-                    left = warehousePopup.levelSlideInner.sizeDelta;
-                    left.x = (float)(current + step - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    warehousePopup.levelSlideInner.sizeDelta = left;
-
-                    left = warehousePopup.levelSlideOuter.sizeDelta;
-                    left.x = (float)(current - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    warehousePopup.levelSlideOuter.sizeDelta = left;
+                    size = warehousePopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    warehousePopup.levelSlideOuter.sizeDelta = size;
                 }
 
                 break;
