@@ -307,37 +307,37 @@ public partial class _Graphic : MonoBehaviour
     }
     public void UpgradeStepDisplay(int step, Position position)
     {
-        int value;
+        int index;
         switch (step)
         {
             case 1:
-                value = 0;
+                index = 0;
                 break;
             case 10:
-                value = 1;
+                index = 1;
                 break;
             case 50:
-                value = 2;
+                index = 2;
                 break;
             default:
-                value = 3;
+                index = 3;
                 break;
         }
 
         switch (position)
         {
             case Position.MineShaft:
-                mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(value));
+                mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(index));
                 mineShaftPopup.upgradeHandle.localPosition = Vector3.zero;
                 mineShaftPopup.upgradeHandle.SetAsFirstSibling();
                 break;
             case Position.Elevator:
-                elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(value));
+                elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(index));
                 elevatorPopup.upgradeHandle.localPosition = Vector3.zero;
                 elevatorPopup.upgradeHandle.SetAsFirstSibling();
                 break;
             case Position.Warehouse:
-                warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(value));
+                warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(index));
                 warehousePopup.upgradeHandle.localPosition = Vector3.zero;
                 warehousePopup.upgradeHandle.SetAsFirstSibling();
                 break;
