@@ -358,7 +358,7 @@ public partial class _Graphic : MonoBehaviour
         warehousePopup.bonusTransporter.text = $"+{upgrade.box - current.box}";
 
         warehousePopup.totalTransportation.text = $"{Utilities.ConvertCash(current.totalTransportation)}/s";
-        warehousePopup.bonusTotalTransportation.text = $"+{Utilities.ConvertCash((upgrade.totalTransportation - current.totalTransportation))}";
+        warehousePopup.bonusTotalTransportation.text = $"+{Utilities.ConvertCash(upgrade.totalTransportation - current.totalTransportation)}";
     }
     public void MaxLevel(Position position)
     {
