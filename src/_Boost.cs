@@ -87,9 +87,9 @@ public class _Boost : MonoBehaviour
 
     private void AdsBoostPopupDisplay()
     {
-        int offlineTime = adsBoostMaxDuration - adsBoostRemaining;
-        offlineTime = Mathf.Clamp(offlineTime, 0, adsBoostBonusTime);
-        boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(offlineTime);
+        int additionalTime = adsBoostMaxDuration - adsBoostRemaining;
+        additionalTime = Mathf.Clamp(additionalTime, 0, adsBoostBonusTime);
+        boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(additionalTime);
         boostEffectiveBonus.text = "x" + adsBoostEffective + " income";
 
         float width = (adsBoostRemaining + adsBoostBonusTime);
