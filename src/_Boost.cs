@@ -92,7 +92,7 @@ public class _Boost : MonoBehaviour
         boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(additionalTime);
         boostEffectiveBonus.text = "x" + adsBoostEffective + " income";
 
-        float width = (adsBoostRemaining + adsBoostBonusTime);
+        float width = adsBoostRemaining + adsBoostBonusTime;
         width = Mathf.Clamp(width, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
 
         Vector2 newWidth = fillBarInner.sizeDelta;
