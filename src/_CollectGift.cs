@@ -15,13 +15,12 @@ public class _CollectGift : MonoBehaviour
     void Start()
     {
         pools = new List<GameObject>();
-        GameObject temp = null;
         for (int i = 0; i < itemCount; i++)
         {
-            temp = Instantiate(item);
-            temp.transform.parent = poolsParent;
-            temp.SetActive(false);
-            pools.Add(temp);
+            GameObject gift = Instantiate(item);
+            gift.transform.parent = poolsParent;
+            gift.SetActive(false);
+            pools.Add(gift);
         }
         waitForSeconds = new WaitForSeconds(delayTime);
     }
