@@ -27,8 +27,7 @@ public class _CollectGift : MonoBehaviour
 
     public void Collect(double cash, Transform source = null)
     {
-        double cashPerItem = cash / itemCount;
-        StartCoroutine(SpawnCash(cashPerItem, source != null ? source : sourcePoint));
+        StartCoroutine(SpawnCash(cash / itemCount, source != null ? source : sourcePoint));
     }
     IEnumerator SpawnCash(double cashPerItem, Transform source)
     {
