@@ -451,18 +451,18 @@ public class _Manager : MonoBehaviour {
     }
 
     public void CheckActiveAll() {
-        int totalOverview = 0;
+        int totalActive = 0;
         
-        if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0) totalOverview++;
-        if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0) totalOverview++;
+        if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0) totalActive++;
+        if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0) totalActive++;
 
         mineShafts = _Controller.instance.MineShafts;
         
         for (int i = 0; i < mineShafts.Count; i++) {
-            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0) totalOverview++;
+            if (mineShafts[i].Profiles != null && mineShafts[i].Profiles.cooldownRemaining == 0 && mineShafts[i].Profiles.maintainRemaining == 0) totalActive++;
         }
         
-        activeButton.interactable = totalOverview > 0;
+        activeButton.interactable = totalActive > 0;
     }
     
     public void ActiveAllManager() {
