@@ -87,12 +87,12 @@ public class _Boost : MonoBehaviour
 
     private void AdsBoostPopupDisplay()
     {
-        int offlineTime = adsBoostMaxDuration - adsBoostRemaining;
-        offlineTime = Mathf.Clamp(offlineTime, 0, adsBoostBonusTime);
-        boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(offlineTime);
+        int additionalTime = adsBoostMaxDuration - adsBoostRemaining;
+        additionalTime = Mathf.Clamp(additionalTime, 0, adsBoostBonusTime);
+        boostTimeBonus.text = "for an additional " + Utilities.ConvertTime(additionalTime);
         boostEffectiveBonus.text = "x" + adsBoostEffective + " income";
 
-        float width = (adsBoostRemaining + adsBoostBonusTime);
+        float width = adsBoostRemaining + adsBoostBonusTime;
         width = Mathf.Clamp(width, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
 
         Vector2 newWidth = fillBarInner.sizeDelta;

@@ -15,21 +15,19 @@ public class _CollectGift : MonoBehaviour
     void Start()
     {
         pools = new List<GameObject>();
-        GameObject temp = null;
         for (int i = 0; i < itemCount; i++)
         {
-            temp = Instantiate(item);
-            temp.transform.parent = poolsParent;
-            temp.SetActive(false);
-            pools.Add(temp);
+            GameObject gift = Instantiate(item);
+            gift.transform.parent = poolsParent;
+            gift.SetActive(false);
+            pools.Add(gift);
         }
         waitForSeconds = new WaitForSeconds(delayTime);
     }
 
     public void Collect(double cash, Transform source = null)
     {
-        double cashPerItem = cash / itemCount;
-        StartCoroutine(SpawnCash(cashPerItem, source != null ? source : sourcePoint));
+        StartCoroutine(SpawnCash(cash / itemCount, source != null ? source : sourcePoint));
     }
     IEnumerator SpawnCash(double cashPerItem, Transform source)
     {

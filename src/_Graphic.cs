@@ -207,17 +207,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 right;
+                    Vector2 size = mineShaftPopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    mineShaftPopup.levelSlideInner.sizeDelta = size;
 
-                    right = mineShaftPopup.levelSlideInner.sizeDelta;
-                    right.x = (float)(current + step - last) / (next - last) * 300;
-                    right.x = Mathf.Clamp(right.x, 36f, 300);
-                    mineShaftPopup.levelSlideInner.sizeDelta = right;
-
-                    right = mineShaftPopup.levelSlideOuter.sizeDelta;
-                    right.x = (float)(current - last) / (next - last) * 300;
-                    right.x = Mathf.Clamp(right.x, 36f, 300);
-                    mineShaftPopup.levelSlideOuter.sizeDelta = right;
+                    size = mineShaftPopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    mineShaftPopup.levelSlideOuter.sizeDelta = size;
                 }
                
                 break;
@@ -229,15 +227,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 left = elevatorPopup.levelSlideInner.sizeDelta;
-                    left.x = (float)(current + step - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    elevatorPopup.levelSlideInner.sizeDelta = left;
+                    Vector2 size = elevatorPopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    elevatorPopup.levelSlideInner.sizeDelta = size;
 
-                    left = elevatorPopup.levelSlideOuter.sizeDelta;
-                    left.x = (float)(current - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    elevatorPopup.levelSlideOuter.sizeDelta = left;
+                    size = elevatorPopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    elevatorPopup.levelSlideOuter.sizeDelta = size;
                 }
                 break;
             case Position.Warehouse:
@@ -248,17 +246,15 @@ public partial class _Graphic : MonoBehaviour
                 }
                 else
                 {
-                    Vector2 left;
+                    Vector2 size = warehousePopup.levelSlideInner.sizeDelta;
+                    size.x = (float)(current + step - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    warehousePopup.levelSlideInner.sizeDelta = size;
 
-                    left = warehousePopup.levelSlideInner.sizeDelta;
-                    left.x = (float)(current + step - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    warehousePopup.levelSlideInner.sizeDelta = left;
-
-                    left = warehousePopup.levelSlideOuter.sizeDelta;
-                    left.x = (float)(current - last) / (next - last) * 300;
-                    left.x = Mathf.Clamp(left.x, 36f, 300);
-                    warehousePopup.levelSlideOuter.sizeDelta = left;
+                    size = warehousePopup.levelSlideOuter.sizeDelta;
+                    size.x = (float)(current - last) / (next - last) * 300;
+                    size.x = Mathf.Clamp(size.x, 36f, 300);
+                    warehousePopup.levelSlideOuter.sizeDelta = size;
                 }
 
                 break;
@@ -311,37 +307,37 @@ public partial class _Graphic : MonoBehaviour
     }
     public void UpgradeStepDisplay(int step, Position position)
     {
-        int value;
+        int index;
         switch (step)
         {
             case 1:
-                value = 0;
+                index = 0;
                 break;
             case 10:
-                value = 1;
+                index = 1;
                 break;
             case 50:
-                value = 2;
+                index = 2;
                 break;
             default:
-                value = 3;
+                index = 3;
                 break;
         }
 
         switch (position)
         {
             case Position.MineShaft:
-                mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(value));
+                mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(index));
                 mineShaftPopup.upgradeHandle.localPosition = Vector3.zero;
                 mineShaftPopup.upgradeHandle.SetAsFirstSibling();
                 break;
             case Position.Elevator:
-                elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(value));
+                elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(index));
                 elevatorPopup.upgradeHandle.localPosition = Vector3.zero;
                 elevatorPopup.upgradeHandle.SetAsFirstSibling();
                 break;
             case Position.Warehouse:
-                warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(value));
+                warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(index));
                 warehousePopup.upgradeHandle.localPosition = Vector3.zero;
                 warehousePopup.upgradeHandle.SetAsFirstSibling();
                 break;
@@ -362,7 +358,7 @@ public partial class _Graphic : MonoBehaviour
         warehousePopup.bonusTransporter.text = $"+{upgrade.box - current.box}";
 
         warehousePopup.totalTransportation.text = $"{Utilities.ConvertCash(current.totalTransportation)}/s";
-        warehousePopup.bonusTotalTransportation.text = $"+{Utilities.ConvertCash((upgrade.totalTransportation - current.totalTransportation))}";
+        warehousePopup.bonusTotalTransportation.text = $"+{Utilities.ConvertCash(upgrade.totalTransportation - current.totalTransportation)}";
     }
     public void MaxLevel(Position position)
     {
